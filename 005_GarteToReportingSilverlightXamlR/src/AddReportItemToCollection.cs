@@ -1,0 +1,6 @@
+namespace GarteTo.Reporting.Silverlight.XamlRendering
+{
+    using Microsoft.ReportingServices.ReportRendering;
+
+    public delegate void AddReportItemToCollection(ReportItem item);
+}

@@ -1,0 +1,10 @@
+namespace GarteTo.Reporting.Silverlight.XamlRendering
+{
+    enum TextAlignmentEnum
+    {
+        Center,
+        Left,
+        Right,
+        None,
+    }
+}

@@ -1,0 +1,10 @@
+namespace GarteTo.Reporting.Silverlight.XamlRendering
+{
+    enum VerticalAlignmentEnum
+    {
+        Top,
+        Center,
+        Bottom,
+        None,
+    }
+}

@@ -1,0 +1,110 @@
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+
+using Microsoft.ReportingServices.ReportRendering;
+
+using GarteTo.Reporting.Silverlight.LinkExtension;
+
+namespace GarteTo.ReportingService.XamlRendering.Adapters
+{
+    public class ImageAdapter : ReportItemAdapter
+    {
+        protected override string StartElementName
+        {
+            get
+            {
+                return "Image";
+            }
+        }
+
+        protected ResourceEx GetImageResource()
+        {
+            var image = (Image)Item;
+            var data = image.ImageData;
+            var mime = image.MIMEType;
+
+            if (mime.ToLower() != "image/jpeg" && mime.ToLower() != "image/png")
+            {
+                using (MemoryStream ms = new MemoryStream(data))
+                {
+                    using (System.Drawing.Image drawingImage = System.Drawing.Image.FromStream(ms))
+                    {
+                        using (MemoryStream output = new MemoryStream())
+                        {
+                            ImageFormat format;
+                            if (drawingImage.RawFormat == ImageFormat.Bmp || drawingImage.RawFormat == ImageFormat.Tiff
+                                || drawingImage.RawFormat == ImageFormat.MemoryBmp || drawingImage.RawFormat == ImageFormat.Jpeg
+                                || drawingImage.RawFormat == ImageFormat.Tiff || drawingImage.RawFormat == ImageFormat.Exif)
+                            {
+                                format = ImageFormat.Jpeg;
+                                mime = "image/jpeg";
+                            }
+                            else
+                            {
+                                format = ImageFormat.Png;
+                                mime = "image/png";
+                            }
+
+                            drawingImage.Save(output, format);
+                            data = output.ToArray();
+                        }
+                    }
+                }
+            }
+
+            return new ResourceEx(mime, data);
+        }
+
+        protected override void RenderContent(XamlWriter w, AddReportItemToCollection addReportItemToCollectionDelegate)
+        {
+            base.RenderContent(w, addReportItemToCollectionDelegate);
+            var image = (Image)Item;
+
+            if (!string.IsNullOrEmpty(Item.ToolTip))
+            {
+                w.WriteAttributeString("ToolTipService.ToolTip", Item.ToolTip);
+            }
+
+            string streach = GetStreachAttributeValue();
+            w.WriteAttributeString("Stretch", streach);
+
+            if (image.Sizing != Image.Sizings.AutoSize)
+            {
+                w.WriteAttributeSize("Width", Item.Width);
+                w.WriteAttributeSize("Height", Item.Height);
+            }
+
+            string resourceId = image.StreamName;
+            if (!w.Document.Resources.ContainsKey(resourceId))
+            {
+                w.Document.Resources.Add(resourceId, GetImageResource());
+            }
+
+            w.WriteAttributeString("Source", w.DeviceInfo.GetImageSource(resourceId));
+
+            if (image.DrillthroughReport != null)
+            {
+                w.WriteAttributeString("Tag", string.Format(@"report:{0}:0", ((ReportItem)image).UniqueName)); 
+            }
+            else if (image.HyperLinkURL != null)
+            {
+                w.WriteAttributeString("Tag", string.Format("{0}", image.HyperLinkURL.ToUri().AbsoluteUri));
+            }
+        }
+
+        protected string GetStreachAttributeValue()
+        {
+            var image = (Image)Item;
+            switch (image.Sizing)
+            {
+                case Image.Sizings.Fit:
+                    return "Fill";
+                case Image.Sizings.FitProportional:
+                    return "Uniform";
+                default:
+                    return "None";
+            }
+        }
+    }
+}
