@@ -16,6 +16,8 @@ namespace GarteTo.Reporting.Silverlight.Server.Core {
 	public enum SearchTypeEnum {
 		Reporting,
 
-		Shooter
+		Shooter,
+
+		Document
 	}
 }

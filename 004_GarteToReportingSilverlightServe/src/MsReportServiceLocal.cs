@@ -14,11 +14,15 @@ using GarteTo.Framework.Localization;
 using GarteTo.Reporting.Silverlight.Server.Core;
 using GarteTo.Reporting.Silverlight.Server.ReportingServices.Licensing;
 using GarteTo.Framework.Licensing;
-using GarteTo.Reporting.Silverlight.XamlRendering;
-using ReportParameter=GarteTo.Reporting.Silverlight.Server.Core.ReportParameter;
+using GarteTo.ReportingService.XamlRendering;
 
 namespace GarteTo.Reporting.Silverlight.Server.ReportingServices
 {
+    using ReportParameter=GarteTo.Reporting.Silverlight.Server.Core.ReportParameter;
+    using SortDirectionEnum = GarteTo.Reporting.Silverlight.Server.Core.SortDirectionEnum;
+    using ReportDataSource = Microsoft.Reporting.WebForms.ReportDataSource;
+    using Warning = Microsoft.Reporting.WebForms.Warning;
+
     [LicenseProvider(typeof(MsReportingServiceLicenseProvider))]
     public class MsReportServiceLocal : MsReportServiceBase
 	{

@@ -436,7 +436,7 @@ namespace GarteTo.Reporting.Silverlight.Server.ReportingServices
 		/// <returns>Объект представляющий стрим сервиса.</returns>
 		public override System.IO.Stream GetHtmlImage(string executionId, string imageId)
 		{
-			using (ServiceConnection service = new ServiceConnection(GetServiceUrl(), GetServiceCredentials(), GetServiceTimeout()))
+			using (ServiceConnection service = new ServiceConnection(GetServiceUrl(), GetServiceCredentials(), GetServiceTimeout(), executionId))
 			{
 				try
 				{

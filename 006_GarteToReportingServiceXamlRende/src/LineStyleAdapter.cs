@@ -9,7 +9,7 @@ namespace GarteTo.ReportingService.XamlRendering
         public override void ApplyStyle(XamlWriter writer, Style style)
         {
             BorderStyleEnum lineStyle = style.GetLineStyle();
-            if (lineStyle != BorderStyleEnum.Interpret)
+            if (lineStyle != BorderStyleEnum.None)
             {
                 WriteLineStyle(writer, style, lineStyle);
             }

@@ -6,7 +6,7 @@ namespace GarteTo.ReportingService.XamlRendering
 {
     internal static class StyleExtensions
     {
-        public static VerticalAlignmentEnum GetVerticalAlign(Style style)
+        public static VerticalAlignmentEnum GetVerticalAlign(this Style style)
         {
             if (style.ContainStyleProperty("VerticalAlign"))
             {
@@ -27,7 +27,7 @@ namespace GarteTo.ReportingService.XamlRendering
             return VerticalAlignmentEnum.None;
         }
 
-        public static TextAlignmentEnum GetTextAlign(Style style)
+        public static TextAlignmentEnum GetTextAlign(this Style style)
         {
             if (style.ContainStyleProperty("TextAlign"))
             {
@@ -48,7 +48,7 @@ namespace GarteTo.ReportingService.XamlRendering
             return TextAlignmentEnum.None;
         }
 
-        public static string GetTextDecoration(Style style)
+        public static string GetTextDecoration(this Style style)
         {
             if (style.ContainStyleProperty("TextDecoration"))
             {
@@ -58,7 +58,7 @@ namespace GarteTo.ReportingService.XamlRendering
             return null;
         }
 
-        public static string GetForegroundColor(Style style)
+        public static string GetForegroundColor(this Style style)
         {
             if (style.ContainStyleProperty("Color"))
             {
@@ -68,7 +68,7 @@ namespace GarteTo.ReportingService.XamlRendering
             return "Black";
         }
 
-        public static string GetFontWeight(Style style)
+        public static string GetFontWeight(this Style style)
         {
             if (style.ContainStyleProperty("FontWeight"))
             {
@@ -78,7 +78,7 @@ namespace GarteTo.ReportingService.XamlRendering
             return "Normal";
         }
 
-        public static string GetFontStyle(Style style)
+        public static string GetFontStyle(this Style style)
         {
             if (style.ContainStyleProperty("FontStyle"))
             {
@@ -121,7 +121,7 @@ namespace GarteTo.ReportingService.XamlRendering
             return weightVal;
         }
 
-        public static double GetFontSize(Style style)
+        public static double GetFontSize(this Style style)
         {
             double fontSize = 11;
             if (style.ContainStyleProperty("FontSize"))
@@ -136,7 +136,7 @@ namespace GarteTo.ReportingService.XamlRendering
             return fontSize;
         }
 
-        public static string GetFontFamily(Style style)
+        public static string GetFontFamily(this Style style)
         {
             if (style.ContainStyleProperty("FontFamily"))
             {
@@ -146,7 +146,7 @@ namespace GarteTo.ReportingService.XamlRendering
             return "Portable User Interface";
         }
 
-        public static ReportSize GetBorderWidth(Style style)
+        public static ReportSize GetBorderWidth(this Style style)
         {
             if (style.ContainStyleProperty("BorderWidth"))
             {
@@ -156,7 +156,7 @@ namespace GarteTo.ReportingService.XamlRendering
             return null;
         }
 
-        public static string GetBorderColor(Style style)
+        public static string GetBorderColor(this Style style)
         {
             if (style.ContainStyleProperty("BorderColor"))
             {
@@ -166,7 +166,7 @@ namespace GarteTo.ReportingService.XamlRendering
             return "Black";
         }
 
-        public static BorderStyle GetBorderStyle(Style style)
+        public static BorderStyle GetBorderStyle(this Style style)
         {
             return new BorderStyle(style);
         }
@@ -186,7 +186,7 @@ namespace GarteTo.ReportingService.XamlRendering
             }
         }
 
-        public static string GetBackgroundColor(Style style)
+        public static string GetBackgroundColor(this Style style)
         {
             if (style.ContainStyleProperty("BackgroundColor"))
             {
@@ -196,7 +196,7 @@ namespace GarteTo.ReportingService.XamlRendering
             return null;
         }
 
-        public static BackgroundImage GetBackgroundImage(Style style)
+        public static BackgroundImage GetBackgroundImage(this Style style)
         {
             if (style.ContainStyleProperty("BackgroundImage"))
             {
@@ -206,7 +206,7 @@ namespace GarteTo.ReportingService.XamlRendering
             return null;        
         }
 
-        public static List<int> GetPaddings(Style style)
+        public static List<int> GetPaddings(this Style style)
         {
             var paddings = new List<int> { 0, 0, 0, 0 };
             if (style.ContainStyleProperty("PaddingLeft"))
@@ -245,7 +245,7 @@ namespace GarteTo.ReportingService.XamlRendering
             return false;
         }
 
-        public static BorderStyleEnum GetLineStyle(Style style)
+        public static BorderStyleEnum GetLineStyle(this Style style)
         {
             string lineStyle = style["BorderStyle"] as string;
             if (lineStyle == null)

@@ -3,6 +3,7 @@ using System.Drawing.Imaging;
 using System.IO;
 
 using Microsoft.ReportingServices.ReportRendering;
+using Image = Microsoft.ReportingServices.ReportRendering.Image;
 
 using GarteTo.Reporting.Silverlight.LinkExtension;
 
