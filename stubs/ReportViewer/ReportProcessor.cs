@@ -600,13 +600,13 @@ namespace Microsoft.ReportingServices.ReportProcessing
                 List<string> arguments = Split(term.Substring(open + 1, term.Length - open - 2), ',');
                 List<Row> rows = arguments.Count > 1 ? scope.DataSets[(string)Term(arguments[1].Trim(), scope)] : scope.Rows;
                 List<object> values = rows.Select(r => arguments[0].Trim().Length == 0 ? null : Term(arguments[0].Trim(), new Scope(scope, new List<Row> { r }))).ToList();
-                List<double> numbers = values.Where(v => v != null).Select(v => System.Convert.ToDouble(v, CultureInfo.InvariantCulture)).ToList();
+                IEnumerable<double> numbers = values.Where(v => v != null).Select(v => System.Convert.ToDouble(v, CultureInfo.InvariantCulture));
                 switch (term.Substring(0, open))
                 {
                     case "Sum": return numbers.Sum();
-                    case "Avg": return numbers.Count == 0 ? 0 : numbers.Average();
-                    case "Min": return numbers.Count == 0 ? (object)null : numbers.Min();
-                    case "Max": return numbers.Count == 0 ? (object)null : numbers.Max();
+                    case "Avg": return numbers.DefaultIfEmpty(0).Average();
+                    case "Min": return numbers.Any() ? numbers.Min() : (object)null;
+                    case "Max": return numbers.Any() ? numbers.Max() : (object)null;
                     case "Count": return values.Count(v => v != null);
                     case "CountRows": return rows.Count;
                     case "First": return values.FirstOrDefault();
