@@ -75,7 +75,7 @@ namespace Microsoft.ReportingServices.ReportProcessing
         public abstract bool Render(Report report, NameValueCollection reportServerParameters, NameValueCollection deviceInfo, NameValueCollection clientCapabilities, EvaluateHeaderFooterExpressions headerFooterExpressions, CreateAndRegisterStream createAndRegisterStream);
 
         /// <summary>The lines of a page, top to bottom: the items side by side on each, header and footer included.</summary>
-        protected static List<List<ReportItem>> GetLines(Report report, int page, EvaluateHeaderFooterExpressions headerFooterExpressions)
+        public static List<List<ReportItem>> GetLines(Report report, int page, EvaluateHeaderFooterExpressions headerFooterExpressions)
         {
             var body = new List<List<ReportItem>>();
             Walk(report.Body.ReportItemCollection, page, body);
