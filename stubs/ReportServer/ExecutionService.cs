@@ -193,10 +193,12 @@ namespace ReportServer
             return values.Length > 0 && (parameter.ValidValues == null || values.All(v => parameter.ValidValues.Any(p => p.Value == v)));
         }
 
-        private XElement Info(Execution execution)
+        /// <summary>The content of the ExecutionInfo of an execution.</summary>
+        private object[] Info(Execution execution)
         {
             List<DataSourceDefinition> prompts = execution.Processor.DataSources.Where(d => d.Prompt != null).ToList();
-            return new XElement(Ns + "ExecutionInfo",
+            return new object[]
+            {
                 new XElement(Ns + "ExecutionID", execution.Id),
                 new XElement(Ns + "ExecutionDateTime", XmlConvert.ToString(DateTime.Now, XmlDateTimeSerializationMode.RoundtripKind)),
                 new XElement(Ns + "ExpirationDateTime", XmlConvert.ToString(DateTime.Now.AddMinutes(10), XmlDateTimeSerializationMode.RoundtripKind)),
@@ -211,7 +213,8 @@ namespace ReportServer
                     new XElement(Ns + "State", IsValid(execution, p) ? "HasValidValue" : "MissingValidValue"),
                     new XElement(Ns + "DefaultValues", execution.Values[p.Name].Select(v => new XElement(Ns + "string", v))),
                     p.ValidValues == null ? null : new XElement(Ns + "ValidValues", p.ValidValues.Select(v => new XElement(Ns + "ValidValue", new XElement(Ns + "Label", v.Label), new XElement(Ns + "Value", v.Value))))))),
-                new XElement(Ns + "DataSourcePrompts", prompts.Select(p => new XElement(Ns + "DataSourcePrompt", new XElement(Ns + "Name", p.Name), new XElement(Ns + "DataSourceID", p.Name), new XElement(Ns + "Prompt", p.Prompt)))));
+                new XElement(Ns + "DataSourcePrompts", prompts.Select(p => new XElement(Ns + "DataSourcePrompt", new XElement(Ns + "Name", p.Name), new XElement(Ns + "DataSourceID", p.Name), new XElement(Ns + "Prompt", p.Prompt))))
+            };
         }
 
         private void Process(Execution execution)

@@ -44,8 +44,44 @@ namespace GarteTo.Tests
         }
     }
 
+    /// <summary>Starts a stand-in report server on the port that the site's web.config names, with the extension installed into its instance.</summary>
+    public sealed class ReportServer : IDisposable
+    {
+        private readonly string _sqlPath;
+        private Process _process;
+
+        public ReportServer()
+        {
+            string root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "reportserver-" + Guid.NewGuid().ToString("N"));
+            Process setup = Repository.Start(Repository.ReportServer, "setup \"" + root + "\"", System.IO.Path.Combine(root, "registry"));
+            setup.WaitForExit();
+            _sqlPath = System.IO.Path.Combine(root, "MSRS.MSSQLSERVER", "Reporting Services");
+            Assert.True(new GarteTo.SSRSExtension.Installer.InstallerHelper(Repository.Path("hosts/Installer/bin")).Install(new GarteTo.SSRSExtension.Installer.RsItem { SqlPath = _sqlPath }));
+            Start();
+        }
+
+        /// <summary>Starts the server anew: it knows none of the executions before.</summary>
+        public void Restart()
+        {
+            Dispose();
+            Start();
+        }
+
+        private void Start()
+        {
+            _process = Repository.Start(Repository.ReportServer, "8081 \"" + _sqlPath + "\" \"" + Repository.Path("stubs/ReportServer/Reports") + "\"");
+            Repository.WaitForLine(_process, "listening");
+        }
+
+        public void Dispose()
+        {
+            _process.Kill();
+            _process.WaitForExit();
+        }
+    }
+
     [CollectionDefinition("services")]
-    public class ServicesCollection : ICollectionFixture<ServicesHost>
+    public class ServicesCollection : ICollectionFixture<ServicesHost>, ICollectionFixture<ReportServer>
     {
     }
 
@@ -58,7 +94,9 @@ namespace GarteTo.Tests
             return System.IO.Path.Combine(Root, relative);
         }
 
-        public static Process Start(string program, string arguments)
+        public const string ReportServer = "stubs/ReportServer/bin/Release/net48/ReportServer.exe";
+
+        public static Process Start(string program, string arguments, string registry = null)
         {
             var info = new ProcessStartInfo("mono", "--debug \"" + Path(program) + "\" " + arguments)
             {
@@ -67,6 +105,8 @@ namespace GarteTo.Tests
                 WorkingDirectory = Root
             };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            if (registry != null)
+                info.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
             return Process.Start(info);
         }
 
