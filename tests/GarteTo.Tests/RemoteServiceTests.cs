@@ -159,12 +159,12 @@ namespace GarteTo.Tests
         {
             string id = Rendered();
             string sortItem = Regex.Match(LocalServiceTests.Page(_client, id, 0), "Tag=\"sort:([^;]+);Ascending\"").Groups[1].Value;
-            Assert.Equal("1", _client.Call("Sort", "id", id, "elementId", sortItem, "sortDirection", "Ascending").Elements().First().Value);
+            Assert.DoesNotContain("Text=\"Customer 20\"", LocalServiceTests.Page(_client, id, 0));
+            Assert.Equal("1", _client.Call("Sort", "id", id, "elementId", sortItem, "sortDirection", "Descending").Elements().First().Value);
             _client.Call("Render", "id", id);
             string page = LocalServiceTests.Page(_client, id, 0);
-            Assert.Contains("Tag=\"sort:" + sortItem + ";Descending\"", page);
-            Assert.Contains("resourceId=SortAsc.png", page);
-            Assert.Contains("Text=\"0\"", page);
+            Assert.Contains("resourceId=SortDesc.png", page);
+            Assert.Contains("Text=\"Customer 20\"", page);
         }
 
         [Fact]
