@@ -120,6 +120,8 @@ namespace GarteTo.Tests
             Assert.Contains("/LocalReportService.svc/rest/GetImageStream?id=" + id + "&amp;resourceId=Logo\"", first);
             Assert.Contains("Tag=\"http://127.0.0.1/logo\"", first);
             Assert.Contains("Text=\"Region: North\"", first);
+            Assert.Contains("Stretch=\"Fill\" Width=\"288\" Height=\"144\" Source=\"http://127.0.0.1:", first);
+            Assert.Contains("<ColumnDefinition MinWidth=\"76\" Width=\"76\" />", first);
             Assert.Contains("<StackPanel", first);
             Assert.Contains("Text=\"Customer Gamma\"", first);
             Assert.Contains("Text=\"Items of Alpha\"", first);
