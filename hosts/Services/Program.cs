@@ -157,6 +157,8 @@ namespace GarteTo.Reporting.Silverlight.Host
                 operation.CallContextInitializers.Add(this);
                 operation.Invoker = new ResponseInvoker(operation.Invoker);
             }
+            if (endpoint.Binding is WebHttpBinding)
+                endpointDispatcher.ChannelDispatcher.ErrorHandlers.Add(new WebErrorHandler());
         }
 
         public void AddBindingParameters(ServiceEndpoint endpoint, BindingParameterCollection bindingParameters)
@@ -169,6 +171,21 @@ namespace GarteTo.Reporting.Silverlight.Host
 
         public void Validate(ServiceEndpoint endpoint)
         {
+        }
+
+        /// <summary>Keeps the host running after an error of a REST call, whose fault Mono's web encoder can't write.</summary>
+        private class WebErrorHandler : IErrorHandler
+        {
+            public bool HandleError(Exception error)
+            {
+                return true;
+            }
+
+            public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
+            {
+                fault = Message.CreateMessage(version, null, System.Xml.XmlReader.Create(new StringReader(new System.Xml.Linq.XElement("Error", error.Message).ToString())));
+                fault.Properties[WebBodyFormatMessageProperty.Name] = new WebBodyFormatMessageProperty(WebContentFormat.Xml);
+            }
         }
 
         /// <summary>Makes what a call wrote to HttpContext.Response the stream that it returns.</summary>

@@ -223,10 +223,9 @@ namespace Microsoft.Reporting.WebForms
 
         public void SetParameters(IEnumerable<ReportParameter> parameters)
         {
-            ReportProcessor processor = Processor;
             foreach (ReportParameter parameter in parameters)
             {
-                if (!_values.ContainsKey(parameter.Name))
+                if (!Processor.Parameters.Any(p => p.Name == parameter.Name))
                     throw new ArgumentException(string.Format("An attempt was made to set a report parameter '{0}' that is not defined in this report.", parameter.Name));
                 _values[parameter.Name] = parameter.Values.ToArray();
             }

@@ -191,7 +191,6 @@ namespace Microsoft.ReportingServices.ReportRendering
         }
 
         internal NameValueCollection DrillthroughParameters { get; set; }
-        internal string SortExpression { get; set; }
     }
 
     public class Image : ReportItem

@@ -62,14 +62,12 @@ namespace Microsoft.ReportingServices.ReportProcessing
                 ConnectString = Value(e.Descendants("ConnectString").FirstOrDefault()),
                 Prompt = Value(e.Descendants("Prompt").FirstOrDefault())
             }).ToList();
-            DataSetNames = _root.Descendants("DataSet").Select(e => (string)e.Attribute("Name")).ToList();
         }
 
         public string Path { get; private set; }
         public string Name { get; private set; }
         public List<ParameterDefinition> Parameters { get; private set; }
         public List<DataSourceDefinition> DataSources { get; private set; }
-        public List<string> DataSetNames { get; private set; }
 
         /// <summary>The data source of <paramref name="dataSetName"/>.</summary>
         public string GetDataSourceName(string dataSetName)
@@ -269,9 +267,7 @@ namespace Microsoft.ReportingServices.ReportProcessing
             textBox.DrillthroughParameters = ReadAction(e, scope, out hyperlink, out drillthrough);
             textBox.HyperLinkURL = hyperlink == null ? null : new ReportUrl(hyperlink);
             textBox.DrillthroughReport = drillthrough;
-            XElement userSort = e.Element("UserSort");
-            textBox.CanSort = userSort != null;
-            textBox.SortExpression = userSort == null ? null : Value(userSort.Element("SortExpression"));
+            textBox.CanSort = e.Element("UserSort") != null;
             return textBox;
         }
 

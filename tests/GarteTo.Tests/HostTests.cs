@@ -32,5 +32,12 @@ namespace GarteTo.Tests
             Assert.Equal("PK", font.Text.Substring(0, 2));
             Assert.Equal(HttpStatusCode.NotModified, _client.Rest("GetFont?resourceKey=DejaVu%20Sans;%20Normal", "font").Status);
         }
+
+        [Fact]
+        public void TheHostKeepsServingAfterAFailingRestCall()
+        {
+            _client.Rest("GetImage?id=x&pageIndex=first&controlIndex=0");
+            Assert.Equal(HttpStatusCode.OK, _client.Rest("GetResource?culture=en-US").Status);
+        }
     }
 }
