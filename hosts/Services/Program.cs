@@ -10,7 +10,6 @@
  */
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -72,7 +71,7 @@ namespace GarteTo.Reporting.Silverlight.Host
                     endpoint.Behaviors.Add(new HttpContextBehavior(address));
                     // Mono's WCF leaves out the contract's [ServiceKnownType]s; .NET serializes every operation with them.
                     Type[] knownTypes = endpoint.Contract.ContractType.GetCustomAttributes(typeof(ServiceKnownTypeAttribute), true).Cast<ServiceKnownTypeAttribute>().Select(k => k.Type).ToArray();
-                    foreach (OperationDescription operation in knownTypes.Length == 0 ? new OperationDescription[0] : endpoint.Contract.Operations.ToArray())
+                    foreach (OperationDescription operation in endpoint.Contract.Operations.Where(o => knownTypes.Length > 0))
                     {
                         operation.Behaviors.Remove<DataContractSerializerOperationBehavior>();
                         operation.Behaviors.Add(new KnownTypesSerializerBehavior(operation, knownTypes));
