@@ -216,6 +216,11 @@ namespace Microsoft.ReportingServices.ReportRendering
         public bool Slant { get; internal set; }
     }
 
+    /// <summary>An item of a kind that the report server leaves to an extension of its own.</summary>
+    public class CustomReportItem : ReportItem
+    {
+    }
+
     public class Rectangle : ReportItem
     {
         public ReportItemCollection ReportItemCollection { get; internal set; }

@@ -218,6 +218,7 @@ namespace Microsoft.ReportingServices.ReportProcessing
                 case "Matrix": item = ReadMatrix(e, scope); break;
                 case "Chart": item = ReadChart(e, scope); break;
                 case "Subreport": item = ReadSubReport(e, scope); break;
+                case "CustomReportItem": item = new CustomReportItem(); break;
                 default: return null;
             }
             item.Name = (string)e.Attribute("Name");

@@ -125,6 +125,7 @@ namespace GarteTo.Tests
             Assert.Contains("<StackPanel", first);
             Assert.Contains("Text=\"Customer Gamma\"", first);
             Assert.Contains("Text=\"Items of Alpha\"", first);
+            Assert.Contains(">Gauge</TextBlock>", first);
             Assert.Contains(">No returns</TextBlock>", first);
             Assert.Contains("resourceId=SortNone.png", first);
             Assert.Contains("Tag=\"sort:", first);
