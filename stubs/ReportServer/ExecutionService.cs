@@ -134,8 +134,7 @@ namespace ReportServer
                     if (source == null)
                         throw new FaultException(Utilities + "InvalidItemException", "The drillthrough item " + argument("DrillthroughID") + " is not valid.");
                     string path = execution.Path.Substring(0, execution.Path.LastIndexOf('/') + 1) + source.DrillthroughReport;
-                    NameValueCollection parameters = (NameValueCollection)typeof(TextBox).GetProperty("DrillthroughParameters", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(source, null);
-                    return Result(operation, Info(Load(path, parameters)));
+                    return Result(operation, Info(Load(path, source.DrillthroughParameters)));
                 default:
                     throw new FaultException(Utilities + "OperationNotSupportedException", operation + " is not supported by this report server.");
             }
@@ -187,12 +186,6 @@ namespace ReportServer
             execution.Report = null;
         }
 
-        private bool IsValid(Execution execution, ParameterDefinition parameter)
-        {
-            string[] values = execution.Values[parameter.Name];
-            return values.Length > 0 && (parameter.ValidValues == null || values.All(v => parameter.ValidValues.Any(p => p.Value == v)));
-        }
-
         /// <summary>The content of the ExecutionInfo of an execution.</summary>
         private object[] Info(Execution execution)
         {
@@ -204,13 +197,13 @@ namespace ReportServer
                 new XElement(Ns + "ExpirationDateTime", XmlConvert.ToString(DateTime.Now.AddMinutes(10), XmlDateTimeSerializationMode.RoundtripKind)),
                 new XElement(Ns + "NeedsProcessing", "true"),
                 new XElement(Ns + "CredentialsRequired", prompts.Any(p => !execution.Credentials.ContainsKey(p.Name)) ? "true" : "false"),
-                new XElement(Ns + "ParametersRequired", execution.Processor.Parameters.Any(p => !IsValid(execution, p)) ? "true" : "false"),
+                new XElement(Ns + "ParametersRequired", execution.Processor.Parameters.Any(p => !p.IsValid(execution.Values[p.Name])) ? "true" : "false"),
                 new XElement(Ns + "ReportPath", execution.Path),
                 new XElement(Ns + "Parameters", execution.Processor.Parameters.Select(p => new XElement(Ns + "ReportParameter",
                     new XElement(Ns + "Name", p.Name), new XElement(Ns + "Type", p.DataType), new XElement(Ns + "Nullable", p.Nullable ? "true" : "false"),
                     new XElement(Ns + "AllowBlank", p.AllowBlank ? "true" : "false"), new XElement(Ns + "MultiValue", p.MultiValue ? "true" : "false"),
                     new XElement(Ns + "Prompt", p.Prompt), new XElement(Ns + "PromptUser", p.Prompt != null ? "true" : "false"), new XElement(Ns + "Dependencies"),
-                    new XElement(Ns + "State", IsValid(execution, p) ? "HasValidValue" : "MissingValidValue"),
+                    new XElement(Ns + "State", p.IsValid(execution.Values[p.Name]) ? "HasValidValue" : "MissingValidValue"),
                     new XElement(Ns + "DefaultValues", execution.Values[p.Name].Select(v => new XElement(Ns + "string", v))),
                     p.ValidValues == null ? null : new XElement(Ns + "ValidValues", p.ValidValues.Select(v => new XElement(Ns + "ValidValue", new XElement(Ns + "Label", v.Label), new XElement(Ns + "Value", v.Value))))))),
                 new XElement(Ns + "DataSourcePrompts", prompts.Select(p => new XElement(Ns + "DataSourcePrompt", new XElement(Ns + "Name", p.Name), new XElement(Ns + "DataSourceID", p.Name), new XElement(Ns + "Prompt", p.Prompt))))
@@ -219,7 +212,7 @@ namespace ReportServer
 
         private void Process(Execution execution)
         {
-            ParameterDefinition missing = execution.Processor.Parameters.FirstOrDefault(p => !IsValid(execution, p));
+            ParameterDefinition missing = execution.Processor.Parameters.FirstOrDefault(p => !p.IsValid(execution.Values[p.Name]));
             if (missing != null)
                 throw new FaultException(Utilities + "ReportParameterValueNotSetException", "The '" + missing.Name + "' parameter is missing a value.");
             execution.Report = execution.Processor.Process(execution.Values, name => Data(execution, name), (name, values) =>
@@ -264,22 +257,29 @@ namespace ReportServer
             return collector;
         }
 
-        private IEnumerable<ReportItem> Items(Execution execution)
+        /// <summary>The execution's report, processed first where it is not yet.</summary>
+        private Report Processed(Execution execution)
         {
             if (execution.Report == null)
                 Process(execution);
-            return Enumerable.Range(0, execution.Report.NumberOfPages)
-                .SelectMany(p => PlainRenderer.GetLines(execution.Report, p, execution.Processor.EvaluateHeaderFooter)).SelectMany(l => l);
+            return execution.Report;
+        }
+
+        private List<List<ReportItem>> Lines(Execution execution, int page)
+        {
+            return PlainRenderer.GetLines(Processed(execution), page, execution.Processor.EvaluateHeaderFooter);
+        }
+
+        private IEnumerable<ReportItem> Items(Execution execution)
+        {
+            return Enumerable.Range(0, Processed(execution).NumberOfPages).SelectMany(p => Lines(execution, p)).SelectMany(l => l);
         }
 
         /// <summary>The first page from <paramref name="startPage"/> to <paramref name="endPage"/> (from 1) with the text; 0 where none has it.</summary>
         private int FindString(Execution execution, int startPage, int endPage, string text)
         {
-            if (execution.Report == null)
-                Process(execution);
-            for (int page = startPage; page <= Math.Min(endPage, execution.Report.NumberOfPages); page++)
-                if (PlainRenderer.GetLines(execution.Report, page - 1, execution.Processor.EvaluateHeaderFooter).SelectMany(l => l).OfType<TextBox>()
-                    .Any(t => t.Value != null && t.Value.IndexOf(text, StringComparison.CurrentCultureIgnoreCase) >= 0))
+            for (int page = startPage; page <= Math.Min(endPage, Processed(execution).NumberOfPages); page++)
+                if (Lines(execution, page - 1).SelectMany(l => l).OfType<TextBox>().Any(t => t.Value != null && t.Value.IndexOf(text, StringComparison.CurrentCultureIgnoreCase) >= 0))
                     return page;
             return 0;
         }

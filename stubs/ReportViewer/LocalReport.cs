@@ -292,31 +292,8 @@ namespace Microsoft.Reporting.WebForms
                 Values = values[p.Name],
                 ValidValues = p.ValidValues,
                 Dependencies = new ReportParameterInfoCollection(new ReportParameterInfo[0]),
-                State = IsValid(p, values[p.Name]) ? ParameterState.HasValidValue : ParameterState.MissingValidValue
+                State = p.IsValid(values[p.Name]) ? ParameterState.HasValidValue : ParameterState.MissingValidValue
             }).ToList());
-        }
-
-        private static bool IsValid(ParameterDefinition parameter, string[] values)
-        {
-            if (values.Length == 0)
-                return false;
-            foreach (string value in values)
-            {
-                if (value == null ? !parameter.Nullable : value.Length == 0 && !parameter.AllowBlank && parameter.DataType == "String")
-                    return false;
-                if (parameter.ValidValues != null && !parameter.ValidValues.Any(v => v.Value == value))
-                    return false;
-                try
-                {
-                    if (value != null)
-                        ReportProcessor.Convert(value, parameter.DataType);
-                }
-                catch (FormatException)
-                {
-                    return false;
-                }
-            }
-            return true;
         }
     }
 }

@@ -25,6 +25,30 @@ namespace Microsoft.ReportingServices.ReportProcessing
         public bool MultiValue { get; internal set; }
         public string[] DefaultValues { get; internal set; }
         public List<ValidValue> ValidValues { get; internal set; }
+
+        /// <summary>The values are a valid value of the parameter: present, of its type and among its valid values.</summary>
+        public bool IsValid(string[] values)
+        {
+            if (values.Length == 0)
+                return false;
+            foreach (string value in values)
+            {
+                if (value == null ? !Nullable : value.Length == 0 && !AllowBlank && DataType == "String")
+                    return false;
+                if (ValidValues != null && !ValidValues.Any(v => v.Value == value))
+                    return false;
+                try
+                {
+                    if (value != null)
+                        ReportProcessor.Convert(value, DataType);
+                }
+                catch (FormatException)
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
     }
 
     public class DataSourceDefinition
@@ -107,8 +131,8 @@ namespace Microsoft.ReportingServices.ReportProcessing
                 values = values ?? new string[0];
                 object[] converted = values.Select(v => v == null ? null : Convert(v, parameter.DataType)).ToArray();
                 _scope.Parameters[parameter.Name] = parameter.MultiValue ? converted : converted.FirstOrDefault();
-                string label = values.Select(v => parameter.ValidValues == null ? null : parameter.ValidValues.FirstOrDefault(p => p.Value == v)).Select(p => p == null ? null : p.Label).FirstOrDefault();
-                _scope.Labels[parameter.Name] = label ?? values.FirstOrDefault();
+                ValidValue valid = parameter.ValidValues == null ? null : parameter.ValidValues.FirstOrDefault(p => p.Value == values.FirstOrDefault());
+                _scope.Labels[parameter.Name] = valid != null ? valid.Label : values.FirstOrDefault();
             }
 
             XElement page = _root.Element("Page") ?? _root;
