@@ -71,11 +71,12 @@ namespace GarteTo.Reporting.Silverlight.Host
                     endpoint.Behaviors.Add(new HttpContextBehavior(address));
                     // Mono's WCF leaves out the contract's [ServiceKnownType]s; .NET serializes every operation with them.
                     Type[] knownTypes = endpoint.Contract.ContractType.GetCustomAttributes(typeof(ServiceKnownTypeAttribute), true).Cast<ServiceKnownTypeAttribute>().Select(k => k.Type).ToArray();
-                    foreach (OperationDescription operation in endpoint.Contract.Operations.Where(o => knownTypes.Length > 0))
-                    {
-                        operation.Behaviors.Remove<DataContractSerializerOperationBehavior>();
-                        operation.Behaviors.Add(new KnownTypesSerializerBehavior(operation, knownTypes));
-                    }
+                    if (knownTypes.Length > 0)
+                        foreach (OperationDescription operation in endpoint.Contract.Operations)
+                        {
+                            operation.Behaviors.Remove<DataContractSerializerOperationBehavior>();
+                            operation.Behaviors.Add(new KnownTypesSerializerBehavior(operation, knownTypes));
+                        }
                 }
                 host.Open();
                 _hosts.Add(host);
@@ -237,9 +238,10 @@ namespace GarteTo.Reporting.Silverlight.Host
             {
                 _url = url;
                 _request = request;
+                Output = new MemoryStream();
             }
 
-            public MemoryStream Output { get; } = new MemoryStream();
+            public MemoryStream Output { get; private set; }
 
             public override void SendResponseFromMemory(byte[] data, int length)
             {

@@ -1,12 +1,15 @@
 // Stand-in for WPF's PresentationCore (Mono has none): the font types that FontsProvider calls,
-// reading the family names and weights of font files through System.Drawing.
+// reading the family names of font files through System.Drawing and their weights from the files' OS/2 table.
 using System.Collections.Generic;
 using System.Drawing.Text;
+using System.Globalization;
+using System.IO;
 
 namespace System.Windows
 {
     public struct FontWeight
     {
+        private static readonly string[] Names = { "Thin", "ExtraLight", "Light", "Normal", "Medium", "SemiBold", "Bold", "ExtraBold", "Black" };
         private readonly int _weight;
 
         internal FontWeight(int weight)
@@ -16,7 +19,7 @@ namespace System.Windows
 
         public override string ToString()
         {
-            return _weight == 700 ? "Bold" : _weight == 400 ? "Normal" : _weight.ToString(Globalization.CultureInfo.InvariantCulture);
+            return _weight % 100 == 0 && _weight >= 100 && _weight <= 900 ? Names[_weight / 100 - 1] : _weight.ToString(CultureInfo.InvariantCulture);
         }
     }
 }
@@ -25,16 +28,8 @@ namespace System.Windows.Markup
 {
     public sealed class XmlLanguage
     {
-        private XmlLanguage(string ietfLanguageTag)
+        internal XmlLanguage()
         {
-            IetfLanguageTag = ietfLanguageTag;
-        }
-
-        public string IetfLanguageTag { get; private set; }
-
-        public static XmlLanguage GetLanguage(string ietfLanguageTag)
-        {
-            return new XmlLanguage(ietfLanguageTag);
         }
     }
 }
@@ -56,7 +51,7 @@ namespace System.Windows.Media
 
         internal FontFamily(string name, FontWeight weight)
         {
-            FamilyNames = new Dictionary<XmlLanguage, string> { { XmlLanguage.GetLanguage("en-us"), name } };
+            FamilyNames = new Dictionary<XmlLanguage, string> { { new XmlLanguage(), name } };
             FamilyTypefaces = new List<FamilyTypeface> { new FamilyTypeface { Weight = weight } };
         }
     }
@@ -80,12 +75,20 @@ namespace System.Windows.Media
                     return families;
                 }
                 foreach (Drawing.FontFamily family in collection.Families)
-                {
-                    bool bold = !family.IsStyleAvailable(Drawing.FontStyle.Regular) && family.IsStyleAvailable(Drawing.FontStyle.Bold);
-                    families.Add(new FontFamily(family.Name, new FontWeight(bold ? 700 : 400)));
-                }
+                    families.Add(new FontFamily(family.Name, new FontWeight(ReadWeightClass(location))));
             }
             return families;
+        }
+
+        /// <summary>The usWeightClass of the font file's OS/2 table; 400 (Normal) where it has none.</summary>
+        private static int ReadWeightClass(string location)
+        {
+            byte[] font = File.ReadAllBytes(location);
+            Func<int, int> word = at => font[at] << 8 | font[at + 1];
+            for (int table = 12; table < 12 + 16 * word(4) && table + 16 <= font.Length; table += 16)
+                if (Text.Encoding.ASCII.GetString(font, table, 4) == "OS/2")
+                    return word((word(table + 8) << 16 | word(table + 10)) + 4);
+            return 400;
         }
     }
 }

@@ -128,7 +128,10 @@ namespace ReportServer
                         execution.Sorts.Clear();
                     execution.Sorts[textBox.Name] = (SortOptions)Enum.Parse(typeof(SortOptions), argument("Direction"));
                     Process(execution);
-                    return Result(operation, 1).Concat(new[] { new XElement(Ns + "ReportItem", item), new XElement(Ns + "NumPages", execution.Report.NumberOfPages) });
+                    // The first page (from 1) that holds the sorted item in the new order.
+                    var sorted = Enumerable.Range(0, execution.Report.NumberOfPages)
+                        .SelectMany(p => Lines(execution, p).SelectMany(l => l).Select(i => new { Page = p + 1, i.UniqueName, i.Name })).First(i => i.Name == textBox.Name);
+                    return Result(operation, sorted.Page).Concat(new[] { new XElement(Ns + "ReportItem", sorted.UniqueName), new XElement(Ns + "NumPages", execution.Report.NumberOfPages) });
                 case "LoadDrillthroughTarget":
                     var source = Items(execution).OfType<TextBox>().FirstOrDefault(t => t.UniqueName == argument("DrillthroughID") && t.DrillthroughReport != null);
                     if (source == null)
@@ -246,7 +249,7 @@ namespace ReportServer
 
         private StreamCollector Render(Execution execution, string format, string deviceInfo)
         {
-            XElement extension = RenderExtensions().FirstOrDefault(e => (string)e.Attribute("Name") == format);
+            XElement extension = RenderExtensions().FirstOrDefault(e => string.Equals((string)e.Attribute("Name"), format, StringComparison.OrdinalIgnoreCase));
             if (extension == null)
                 throw new FaultException(Utilities + "RenderingExtensionNotFoundException", "The rendering extension " + format + " is not available.");
             Process(execution);

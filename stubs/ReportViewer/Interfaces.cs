@@ -6,16 +6,11 @@ namespace Microsoft.ReportingServices.Interfaces
 {
     public interface IExtension
     {
-        string LocalizedName { get; }
-
-        void SetConfiguration(string configuration);
     }
 
     public enum StreamOper
     {
         CreateAndRegister,
-        CreateOnly,
-        RegisterOnly,
         CreateForPersistedStreams
     }
 

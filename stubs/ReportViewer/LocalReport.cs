@@ -16,22 +16,20 @@ namespace Microsoft.Reporting
     internal sealed class LocalRenderingExtensionInfo
     {
         private string m_name;
-        private string m_localizedName;
         private bool m_isVisible;
         private Type m_type;
         private bool m_isExposedExternally;
 
+        // The signature that MsReportServiceLocal.AddExtension reflects on; nothing reads the localized name.
         internal LocalRenderingExtensionInfo(string name, string localizedName, bool isVisible, Type type, bool isExposedExternally)
         {
             m_name = name;
-            m_localizedName = localizedName;
             m_isVisible = isVisible;
             m_type = type;
             m_isExposedExternally = isExposedExternally;
         }
 
         public string Name { get { return m_name; } }
-        public string LocalizedName { get { return m_localizedName; } }
         public bool IsVisible { get { return m_isVisible && m_isExposedExternally; } }
         public Type Type { get { return m_type; } }
     }
@@ -142,13 +140,11 @@ namespace Microsoft.Reporting.WebForms
 
     public class Warning
     {
-        public string Message { get; internal set; }
     }
 
     public class RenderingExtension
     {
         public string Name { get; internal set; }
-        public string LocalizedName { get; internal set; }
     }
 
     public class LocalProcessingException : Exception
@@ -234,7 +230,7 @@ namespace Microsoft.Reporting.WebForms
         public RenderingExtension[] ListRenderingExtensions()
         {
             return m_previewService.ListRenderingExtensions().Cast<LocalRenderingExtensionInfo>().Where(e => e.IsVisible)
-                .Select(e => new RenderingExtension { Name = e.Name, LocalizedName = e.LocalizedName }).ToArray();
+                .Select(e => new RenderingExtension { Name = e.Name }).ToArray();
         }
 
         public byte[] Render(string format, string deviceInfo, out string mimeType, out string encoding, out string fileNameExtension, out string[] streams, out Warning[] warnings)

@@ -16,10 +16,6 @@ namespace Microsoft.ReportingServices.ReportRendering
     public interface IRenderingExtension : IExtension
     {
         bool Render(Report report, NameValueCollection reportServerParameters, NameValueCollection deviceInfo, NameValueCollection clientCapabilities, EvaluateHeaderFooterExpressions headerFooterExpressions, CreateAndRegisterStream createAndRegisterStream);
-
-        bool RenderStream(string streamName, Report report, NameValueCollection reportServerParameters, NameValueCollection deviceInfo, NameValueCollection clientCapabilities, EvaluateHeaderFooterExpressions headerFooterExpressions, CreateAndRegisterStream createAndRegisterStream);
-
-        void GetRenderingResource(CreateAndRegisterStream createAndRegisterStreamCallback, NameValueCollection deviceInfo);
     }
 
     public enum SortOptions
@@ -174,7 +170,7 @@ namespace Microsoft.ReportingServices.ReportRendering
     public class TextBox : ReportItem
     {
         public string Value { get; internal set; }
-        public object OriginalValue { get; internal set; }
+        internal object OriginalValue { get; set; }
         public bool CanGrow { get; internal set; }
         public bool CanShrink { get; internal set; }
         public bool CanSort { get; internal set; }
@@ -347,7 +343,12 @@ namespace Microsoft.ReportingServices.ReportRendering
     /// <summary>The detail rows, one <see cref="TableRowCollection"/> a data row.</summary>
     public class TableRowsCollection : List<TableRowCollection>
     {
-        internal List<int> Pages { get; } = new List<int>();
+        internal TableRowsCollection()
+        {
+            Pages = new List<int>();
+        }
+
+        internal List<int> Pages { get; private set; }
 
         internal void GetOnPage(int page, out int start, out int count)
         {
@@ -413,6 +414,11 @@ namespace Microsoft.ReportingServices.ReportRendering
 
     public class Table : DataRegion
     {
+        internal Table()
+        {
+            ShownRows = new List<KeyValuePair<TableRow, int>>();
+        }
+
         public TableColumnCollection Columns { get; internal set; }
         public TableHeaderFooterRows TableHeader { get; internal set; }
         public TableHeaderFooterRows TableFooter { get; internal set; }
@@ -420,7 +426,7 @@ namespace Microsoft.ReportingServices.ReportRendering
         public TableGroupCollection TableGroups { get; internal set; }
 
         /// <summary>Every row in the order shown, with its page.</summary>
-        internal List<KeyValuePair<TableRow, int>> ShownRows { get; } = new List<KeyValuePair<TableRow, int>>();
+        internal List<KeyValuePair<TableRow, int>> ShownRows { get; private set; }
 
         public void GetDetailsOnThisPage(int pageOffset, out int start, out int count)
         {

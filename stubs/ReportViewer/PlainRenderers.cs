@@ -19,10 +19,15 @@ namespace Microsoft.ReportingServices.ReportProcessing
     {
         private MemoryStream _result;
 
+        public StreamCollector()
+        {
+            Streams = new Dictionary<string, KeyValuePair<string, MemoryStream>>();
+        }
+
         public string MimeType { get; private set; }
         public string Encoding { get; private set; }
         public string Extension { get; private set; }
-        public Dictionary<string, KeyValuePair<string, MemoryStream>> Streams { get; } = new Dictionary<string, KeyValuePair<string, MemoryStream>>();
+        public Dictionary<string, KeyValuePair<string, MemoryStream>> Streams { get; private set; }
 
         public byte[] Result
         {
@@ -57,21 +62,6 @@ namespace Microsoft.ReportingServices.ReportProcessing
 
     public abstract class PlainRenderer : IRenderingExtension
     {
-        public abstract string LocalizedName { get; }
-
-        public void SetConfiguration(string configuration)
-        {
-        }
-
-        public void GetRenderingResource(CreateAndRegisterStream createAndRegisterStreamCallback, NameValueCollection deviceInfo)
-        {
-        }
-
-        public bool RenderStream(string streamName, Report report, NameValueCollection reportServerParameters, NameValueCollection deviceInfo, NameValueCollection clientCapabilities, EvaluateHeaderFooterExpressions headerFooterExpressions, CreateAndRegisterStream createAndRegisterStream)
-        {
-            return false;
-        }
-
         public abstract bool Render(Report report, NameValueCollection reportServerParameters, NameValueCollection deviceInfo, NameValueCollection clientCapabilities, EvaluateHeaderFooterExpressions headerFooterExpressions, CreateAndRegisterStream createAndRegisterStream);
 
         /// <summary>The lines of a page, top to bottom: the items side by side on each, header and footer included.</summary>
@@ -87,13 +77,11 @@ namespace Microsoft.ReportingServices.ReportProcessing
                 headerFooterExpressions(page + 1, report.NumberOfPages, report, pageItems, out header, out footer);
             }
             var lines = new List<List<ReportItem>>();
-            foreach (PageSection section in new[] { header, null, footer })
-            {
-                if (section == null)
-                    lines.AddRange(body);
-                else if (IsShown(section, page, report.NumberOfPages))
-                    Walk(section.ReportItemCollection, null, lines);
-            }
+            if (header != null && IsShown(header, page, report.NumberOfPages))
+                Walk(header.ReportItemCollection, null, lines);
+            lines.AddRange(body);
+            if (footer != null && IsShown(footer, page, report.NumberOfPages))
+                Walk(footer.ReportItemCollection, null, lines);
             return lines;
         }
 
@@ -143,11 +131,6 @@ namespace Microsoft.ReportingServices.ReportProcessing
     /// <summary>Renders a report as HTML; the src of an image is the StreamRoot device setting followed by the image's stream name.</summary>
     public class PlainHtmlRenderer : PlainRenderer
     {
-        public override string LocalizedName
-        {
-            get { return "HTML"; }
-        }
-
         public override bool Render(Report report, NameValueCollection reportServerParameters, NameValueCollection deviceInfo, NameValueCollection clientCapabilities, EvaluateHeaderFooterExpressions headerFooterExpressions, CreateAndRegisterStream createAndRegisterStream)
         {
             Stream result = createAndRegisterStream(report.Name, "html", System.Text.Encoding.UTF8, "text/html", false, StreamOper.CreateAndRegister);
@@ -191,11 +174,6 @@ namespace Microsoft.ReportingServices.ReportProcessing
     /// <summary>Renders a report as PDF, each line of a page as a line of text.</summary>
     public class PlainPdfRenderer : PlainRenderer
     {
-        public override string LocalizedName
-        {
-            get { return "Acrobat (PDF) file"; }
-        }
-
         public override bool Render(Report report, NameValueCollection reportServerParameters, NameValueCollection deviceInfo, NameValueCollection clientCapabilities, EvaluateHeaderFooterExpressions headerFooterExpressions, CreateAndRegisterStream createAndRegisterStream)
         {
             Stream result = createAndRegisterStream(report.Name, "pdf", null, "application/pdf", false, StreamOper.CreateAndRegister);

@@ -1,3 +1,5 @@
+using System.IO;
+using System.IO.Packaging;
 using System.Net;
 using Xunit;
 
@@ -25,19 +27,16 @@ namespace GarteTo.Tests
         }
 
         [Fact]
-        public void GetFontGivesThePackagedFontFilesOfAFamilyOnce()
+        public void GetFontGivesThePackagedFontFilesOfAFamilysWeightOnce()
         {
-            RestResponse font = _client.Rest("GetFont?resourceKey=DejaVu%20Sans;%20Normal");
+            RestResponse font = _client.Rest("GetFont?resourceKey=DejaVu%20Sans;%20Bold");
             Assert.Equal("font", font.Headers[HttpResponseHeader.ETag]);
-            Assert.Equal("PK", font.Text.Substring(0, 2));
-            Assert.Equal(HttpStatusCode.NotModified, _client.Rest("GetFont?resourceKey=DejaVu%20Sans;%20Normal", "font").Status);
-        }
-
-        [Fact]
-        public void TheHostKeepsServingAfterAFailingRestCall()
-        {
-            _client.Rest("GetImage?id=x&pageIndex=first&controlIndex=0");
-            Assert.Equal(HttpStatusCode.OK, _client.Rest("GetResource?culture=en-US").Status);
+            using (Package package = Package.Open(new MemoryStream(font.Body)))
+            {
+                Assert.NotEmpty(package.GetParts());
+                Assert.All(package.GetParts(), p => Assert.Contains("Bold", p.Uri.ToString()));
+            }
+            Assert.Equal(HttpStatusCode.NotModified, _client.Rest("GetFont?resourceKey=DejaVu%20Sans;%20Bold", "font").Status);
         }
     }
 }

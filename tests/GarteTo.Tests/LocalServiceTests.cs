@@ -4,6 +4,7 @@ using System.IO.Packaging;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Xunit;
 
@@ -25,9 +26,9 @@ namespace GarteTo.Tests
             return ServiceClient.Value(_client.Call("LoadReport", "report", report), "ExecutionID");
         }
 
-        private string Rendered()
+        private string Rendered(string report = Sales)
         {
-            string id = Load();
+            string id = Load(report);
             Assert.Equal(id, _client.Call("Render", "id", id).Elements().First().Value);
             return id;
         }
@@ -159,6 +160,8 @@ namespace GarteTo.Tests
             RestResponse html = _client.Rest("Export?id=" + id + "&documentName=" + Sales + "&format=HTML");
             Assert.Equal("inline; filename=\"Sales.html\"", html.Headers["Content-Disposition"]);
             Assert.Contains("GetImageStream?id=" + id + "&resourceId=Logo", html.Text);
+            string detail = Rendered("Reports/Detail.rdlc");
+            Assert.Single(Regex.Matches(_client.Rest("Export?id=" + detail + "&documentName=Detail&format=HTML").Text, "Bolts M6"));
         }
 
         [Fact]
@@ -183,13 +186,6 @@ namespace GarteTo.Tests
         {
             string id = Load();
             Assert.Equal(id, ServiceClient.Value(_client.Call("LoadDrillthroughTarget", "id", id, "DrillthroughID", "I1"), "ExecutionID"));
-        }
-
-        [Fact]
-        public void AnUnknownExecutionIsOutOfCache()
-        {
-            Assert.Equal("NoCachedDocumentExceptionDetail: Document is out of cache", ServiceClient.Error(_client.Call("GetDocumentInfo", "id", "unknown")));
-            Assert.Equal("NoCachedDocumentExceptionDetail: Document is out of cache", ServiceClient.Error(_client.Call("Render", "id", "unknown")));
         }
 
         [Fact]

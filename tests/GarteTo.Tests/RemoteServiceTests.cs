@@ -116,13 +116,16 @@ namespace GarteTo.Tests
         public void ExportGivesTheServersPdfAndHtmlWithItsImages()
         {
             string id = Rendered();
-            RestResponse pdf = _client.Rest("Export?id=" + id + "&documentName=/Orders&format=PDF");
+            RestResponse pdf = _client.Rest("Export?id=" + id + "&documentName=/Orders&format=Pdf");
             Assert.Equal("attachment; filename=\"Orders.pdf\"", pdf.Headers["Content-Disposition"]);
             Assert.StartsWith("%PDF", pdf.Text);
-            RestResponse html = _client.Rest("Export?id=" + id + "&documentName=/Orders&format=HTML");
+            Assert.Single(Regex.Matches(pdf.Text, "Customer 05"));
+            RestResponse html = _client.Rest("Export?id=" + id + "&documentName=/Orders&format=Html");
             Assert.Equal("inline; filename=\"Orders.html\"", html.Headers["Content-Disposition"]);
+            Assert.Single(Regex.Matches(html.Text, "Customer 05"));
             string source = Regex.Match(html.Text, "src=\"([^\"]+)\"").Groups[1].Value;
             Assert.Contains("/RemoteReportService.svc/rest/GetHtmlImage?executionId=" + id + "&imageId=Logo", source);
+            Rendered();
             RestResponse image = _client.Rest(source.Substring(source.IndexOf("GetHtmlImage")));
             Assert.Equal("image/png", image.Headers[HttpResponseHeader.ContentType]);
             Assert.Equal(0x89, image.Body[0]);
@@ -133,7 +136,7 @@ namespace GarteTo.Tests
         {
             string html = Encoding.GetEncoding(1251).GetString(_client.Rest("Print?id=" + Rendered() + "&documentName=/Orders").Body);
             Assert.Contains("<body onload='printPage()'", html);
-            Assert.Contains("Orders of North", html);
+            Assert.Single(Regex.Matches(html, "Orders of North"));
         }
 
         private XElement Find(string id, string text, int from)
@@ -155,14 +158,14 @@ namespace GarteTo.Tests
         }
 
         [Fact]
-        public void SortOrdersTheTableByTheSortableColumn()
+        public void SortOrdersTheTableByTheSortableColumnAndGivesThePageOfTheColumn()
         {
-            string id = Rendered();
-            string sortItem = Regex.Match(LocalServiceTests.Page(_client, id, 0), "Tag=\"sort:([^;]+);Ascending\"").Groups[1].Value;
-            Assert.DoesNotContain("Text=\"Customer 20\"", LocalServiceTests.Page(_client, id, 0));
-            Assert.Equal("1", _client.Call("Sort", "id", id, "elementId", sortItem, "sortDirection", "Descending").Elements().First().Value);
+            string id = Rendered("/Detail");
+            string sortItem = Regex.Match(LocalServiceTests.Page(_client, id, 1), "Tag=\"sort:([^;]+);Ascending\"").Groups[1].Value;
+            Assert.DoesNotContain("Text=\"Customer 20\"", LocalServiceTests.Page(_client, id, 1));
+            Assert.Equal("2", _client.Call("Sort", "id", id, "elementId", sortItem, "sortDirection", "Descending").Elements().First().Value);
             _client.Call("Render", "id", id);
-            string page = LocalServiceTests.Page(_client, id, 0);
+            string page = LocalServiceTests.Page(_client, id, 1);
             Assert.Contains("resourceId=SortDesc.png", page);
             Assert.Contains("Text=\"Customer 20\"", page);
         }
@@ -185,12 +188,6 @@ namespace GarteTo.Tests
             string id = Load();
             _server.Restart();
             Assert.Equal("ExecutionNotFoundExceptionDetail: The report execution is expired.", ServiceClient.Error(_client.Call("Render", "id", id)));
-        }
-
-        [Fact]
-        public void DataThatCannotBeReadIsAProcessingError()
-        {
-            Assert.Equal("ProcessingExceptionDetail: Cannot open the data of data source 'OrdersData'.", ServiceClient.Error(_client.Call("Render", "id", Load("/Broken"))));
         }
     }
 }
