@@ -74,8 +74,9 @@ namespace System.Windows.Media
                 {
                     return families;
                 }
+                var weight = new FontWeight(ReadWeightClass(location));
                 foreach (Drawing.FontFamily family in collection.Families)
-                    families.Add(new FontFamily(family.Name, new FontWeight(ReadWeightClass(location))));
+                    families.Add(new FontFamily(family.Name, weight));
             }
             return families;
         }
@@ -83,11 +84,25 @@ namespace System.Windows.Media
         /// <summary>The usWeightClass of the font file's OS/2 table; 400 (Normal) where it has none.</summary>
         private static int ReadWeightClass(string location)
         {
-            byte[] font = File.ReadAllBytes(location);
-            Func<int, int> word = at => font[at] << 8 | font[at + 1];
-            for (int table = 12; table < 12 + 16 * word(4) && table + 16 <= font.Length; table += 16)
-                if (Text.Encoding.ASCII.GetString(font, table, 4) == "OS/2")
-                    return word((word(table + 8) << 16 | word(table + 10)) + 4);
+            using (FileStream file = File.OpenRead(location))
+            {
+                Func<long, int, byte[]> read = (at, count) =>
+                {
+                    var bytes = new byte[count];
+                    file.Position = at;
+                    file.Read(bytes, 0, count);
+                    return bytes;
+                };
+                Func<long, int> word = at =>
+                {
+                    byte[] bytes = read(at, 2);
+                    return bytes[0] << 8 | bytes[1];
+                };
+                long end = Math.Min(12 + 16 * word(4), file.Length - 15);
+                for (long table = 12; table < end; table += 16)
+                    if (Text.Encoding.ASCII.GetString(read(table, 4)) == "OS/2")
+                        return word((word(table + 8) << 16 | word(table + 10)) + 4);
+            }
             return 400;
         }
     }
