@@ -445,8 +445,9 @@ namespace GarteTo.Reporting.Silverlight.Server.ReportingServices
 					WebOperationContext.Current.OutgoingResponse.ContentType = mimeType;
 					return result;
 				}
-				catch (Exception)
+				catch (Exception ex)
 				{
+					CoreLogger.Error("Service::GetHtmlImage", ex);
 					return null;
 				}
 			}

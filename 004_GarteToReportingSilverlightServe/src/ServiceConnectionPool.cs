@@ -53,8 +53,8 @@ namespace GarteTo.Reporting.Silverlight.Server.ReportingServices
 			{
 				if (!_groups.ContainsKey(serviceUrl))
 					_groups[serviceUrl] = new ServiceConnectionPoolGroup(serviceUrl);
+				return _groups[serviceUrl];
 			}
-			return _groups[serviceUrl];
 		}
 
 		private readonly Dictionary<string, ServiceConnectionPoolGroup> _groups = new Dictionary<string, ServiceConnectionPoolGroup>();

@@ -31,6 +31,7 @@ namespace GarteTo.Reporting.Silverlight.Server.ReportingServices
 				{
 					result = _connections[0];
 					_connections.RemoveAt(0);
+					result.Credentials = credentials;
 				}
 				else
 				{

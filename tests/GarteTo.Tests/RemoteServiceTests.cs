@@ -3,6 +3,7 @@ using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
+using GarteTo.Reporting.Silverlight.Server.ReportingServices;
 using Xunit;
 
 namespace GarteTo.Tests
@@ -188,6 +189,21 @@ namespace GarteTo.Tests
             string id = Load();
             _server.Restart();
             Assert.Equal("ExecutionNotFoundExceptionDetail: The report execution is expired.", ServiceClient.Error(_client.Call("Render", "id", id)));
+        }
+    }
+
+    public class ServiceConnectionPoolTests
+    {
+        [Fact]
+        public void APooledConnectionServesItsNextCallerWithThatCallersCredentials()
+        {
+            const string url = "http://localhost/pool/ReportExecution2005.asmx";
+            ReportExecutionService connection = ServiceConnectionPool.Instance.Pop(url, new NetworkCredential("first", "one"));
+            ServiceConnectionPool.Instance.Push(connection);
+            var second = new NetworkCredential("second", "two");
+            ReportExecutionService pooled = ServiceConnectionPool.Instance.Pop(url, second);
+            Assert.Same(connection, pooled);
+            Assert.Same(second, pooled.Credentials);
         }
     }
 }
