@@ -50,7 +50,7 @@ namespace GarteTo.SSRSExtension.Installer
                                                 InstanceName = rsItem.InstanceName, 
                                                 SqlPath = rsItem.SqlPath,
                                                 Version = rsItem.Version.ToString()};
-                this._servers.Add(server);
+                this.Servers.Add(server);
             }
             // Set after the lookup, so an existing record is updated in place rather than
             // duplicated.
@@ -63,7 +63,7 @@ namespace GarteTo.SSRSExtension.Installer
         /// </summary>
         private InventoryServer GetServer(string instanceKey)
         {
-                foreach (InventoryServer server in _servers)
+                foreach (InventoryServer server in Servers)
                 {
                     if (server.InstanceKey == instanceKey)
                         return server;
@@ -90,7 +90,7 @@ namespace GarteTo.SSRSExtension.Installer
                                                         InstanceName = rsr.InstanceName, 
                                                         SqlPath = rsr.SqlPath,
                                                         Version = rsr.Version.ToString()};
-                        this._servers.Add(srvItem);
+                        this.Servers.Add(srvItem);
                     }
 
                     // update inventory

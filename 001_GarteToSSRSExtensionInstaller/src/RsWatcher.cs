@@ -103,17 +103,17 @@ namespace GarteTo.SSRSExtension.Installer
             if (setupKey == null)
                 return null;
 
-            Version vInstance = new Version((string)setupKey.GetValue(MSqlRsVersionValueKey));
-            //check if the installation is 2005
-            if (vInstance.Major != 9) //sql server 2005
-                return null;
-
             //try to create an return value, in case of failures, return null
             try
             {
-                // A Setup value of another type fails its string cast, and CheckInstallation
-                // throws when a config file can't be loaded. The catch below turns either case
-                // into a dropped instance.
+                // A missing or unparsable Version, a Setup value of another type failing its string
+                // cast, and CheckInstallation throwing when a config file can't be loaded: the catch
+                // below turns each case into a dropped instance.
+                Version vInstance = new Version((string)setupKey.GetValue(MSqlRsVersionValueKey));
+                //check if the installation is 2005
+                if (vInstance.Major != 9) //sql server 2005
+                    return null;
+
                 RsItem rsItem = new RsItem() { InstanceName = valName, 
                                                InstanceKey = instanceKey, 
                                                ProductName = GetProductName((string)setupKey.GetValue(MSqlRsProductValueKey)),

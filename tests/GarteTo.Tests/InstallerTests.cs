@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using GarteTo.SSRSExtension.Installer;
+using Microsoft.Win32;
 using Xunit;
 
 namespace GarteTo.Tests
@@ -118,6 +119,25 @@ namespace GarteTo.Tests
         private XElement Inventory()
         {
             return XElement.Load(Path.Combine(_instances.Setup, "inventory.xml"));
+        }
+
+        [Fact]
+        public void TheScanSkipsAnInstanceWithoutAVersionAndAFreshInventoryRecordsTheOthers()
+        {
+            RegistryKey server = Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\Microsoft SQL Server");
+            try
+            {
+                server.CreateSubKey(@"Instance Names\RS").SetValue("NOVERSION", "MSRS.NOVERSION");
+                server.CreateSubKey(@"MSRS.NOVERSION\Setup").SetValue("SQLPath", Path.GetDirectoryName(_instances.First));
+                var inventory = new InventoryRoot();
+                inventory.Sync(new RsWatcher().RsItems);
+                Assert.Equal(new[] { "MSSQLSERVER", "REPORTS2" }, inventory.Servers.Select(s => s.InstanceName).OrderBy(n => n));
+            }
+            finally
+            {
+                server.OpenSubKey(@"Instance Names\RS", true).DeleteValue("NOVERSION");
+                server.DeleteSubKeyTree("MSRS.NOVERSION");
+            }
         }
 
         [Fact]
