@@ -36,12 +36,12 @@ namespace GarteTo.Reporting.Silverlight.XamlRendering.Adapters
                         using (MemoryStream ms = new MemoryStream())
                         {
                             ImageFormat format;
-                            if (im.RawFormat == ImageFormat.Bmp ||
-                                im.RawFormat == ImageFormat.Tiff ||
-                                im.RawFormat == ImageFormat.MemoryBmp ||
-                                im.RawFormat == ImageFormat.Jpeg ||
-                                im.RawFormat == ImageFormat.Tiff ||
-                                im.RawFormat == ImageFormat.Exif)
+                            if (im.RawFormat.Equals(ImageFormat.Bmp) ||
+                                im.RawFormat.Equals(ImageFormat.Tiff) ||
+                                im.RawFormat.Equals(ImageFormat.MemoryBmp) ||
+                                im.RawFormat.Equals(ImageFormat.Jpeg) ||
+                                im.RawFormat.Equals(ImageFormat.Tiff) ||
+                                im.RawFormat.Equals(ImageFormat.Exif))
                             {
                                 format = ImageFormat.Jpeg;
                                 mimeType = "image/jpeg";

@@ -24,7 +24,7 @@ namespace GarteTo.Reporting.Silverlight.XamlRendering.Adapters
             base.RenderContent(w, addReportItemToCollectionDelegate);
 
             TextBox tb = (TextBox)Item;
-            if (tb.ToggleItem != null)
+            if (tb.ToggleItem != null && Debugger.IsAttached)
             {
                 Debugger.Break();
             }
