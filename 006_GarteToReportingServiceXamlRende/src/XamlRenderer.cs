@@ -158,7 +158,7 @@ namespace GarteTo.ReportingService.XamlRendering
                 );
 
             //  Созранение результата.
-            Stream st = createAndRegisterStream(report.Name, "bin", Encoding.UTF8, "application/pdf", false, Microsoft.ReportingServices.Interfaces.StreamOper.CreateAndRegister);
+            Stream st = createAndRegisterStream(report.Name, "bin", Encoding.UTF8, "application/octet-stream", false, Microsoft.ReportingServices.Interfaces.StreamOper.CreateAndRegister);
 
             BinaryFormatter bf = new BinaryFormatter();
 

@@ -34,9 +34,9 @@ namespace GarteTo.ReportingService.XamlRendering.Adapters
                         using (MemoryStream output = new MemoryStream())
                         {
                             ImageFormat format;
-                            if (drawingImage.RawFormat == ImageFormat.Bmp || drawingImage.RawFormat == ImageFormat.Tiff
-                                || drawingImage.RawFormat == ImageFormat.MemoryBmp || drawingImage.RawFormat == ImageFormat.Jpeg
-                                || drawingImage.RawFormat == ImageFormat.Tiff || drawingImage.RawFormat == ImageFormat.Exif)
+                            if (drawingImage.RawFormat.Equals(ImageFormat.Bmp) || drawingImage.RawFormat.Equals(ImageFormat.Tiff)
+                                || drawingImage.RawFormat.Equals(ImageFormat.MemoryBmp) || drawingImage.RawFormat.Equals(ImageFormat.Jpeg)
+                                || drawingImage.RawFormat.Equals(ImageFormat.Tiff) || drawingImage.RawFormat.Equals(ImageFormat.Exif))
                             {
                                 format = ImageFormat.Jpeg;
                                 mime = "image/jpeg";

@@ -165,13 +165,13 @@ namespace GarteTo.ReportingService.XamlRendering.Adapters
                 startRow = Math.Min(startRow, mStartRow);
                 endRow = Math.Max(endRow, mEndRow);
 
-                var rowSpan = row_end - row_start + 1;
+                var rowSpan = mEndRow - mStartRow + 1;
 
                 var position = new PositionInfo(rowIndexShift, columnIndexShift, rowSpan, mc[i].ColumnSpan);
 
                 if (!RenderMatrixMember(w, mc[i], position, addReportItemToCollectionDelegate))
                 {
-                    hiddenRow.HideIndex(i + indexShiftRow);
+                    hiddenRow.HideIndex(i - start + indexShiftRow);
                 }
 
                 rowIndexShift += rowSpan;
@@ -206,7 +206,7 @@ namespace GarteTo.ReportingService.XamlRendering.Adapters
 
             for (int row = startRow; row <= endRow; row++)
             {
-                WriteRowDefinition(matrix.CellHeights[row], w, hideenRow.IsHidden(row + matrix.Columns));
+                WriteRowDefinition(matrix.CellHeights[row], w, hideenRow.IsHidden(row - startRow + matrix.Columns));
             }
             w.WriteEndElement();
         }

@@ -33,7 +33,7 @@ namespace GarteTo.ReportingService.XamlRendering.Adapters
             
             TextBox tb = (TextBox)Item;
 
-            if (tb.ToggleItem != null)
+            if (tb.ToggleItem != null && Debugger.IsAttached)
             {
                 Debugger.Break();
             }
