@@ -70,8 +70,8 @@ namespace GarteTo.Reporting.Silverlight.Server.ReportingServices
 		/// </returns>
 		public override ReportExecutionInfo LoadDrillthroughTarget(string id, string DrillthroughID, out ExceptionDetailBase ReportError)
 		{
-			ExecutionCacheObject objDocSess = GetExecutionCacheObject(id, out ReportError);
-			if (objDocSess == null) return null;
+			ExecutionCacheObject executionCacheObject = GetExecutionCacheObject(id, out ReportError);
+			if (executionCacheObject == null) return null;
 			using (ServiceConnection service = new ServiceConnection(GetServiceUrl(), GetServiceCredentials(), GetServiceTimeout(), id))
 			{
 				try
@@ -108,8 +108,8 @@ namespace GarteTo.Reporting.Silverlight.Server.ReportingServices
 			ReportDataSourceCredential[] credentials,
 			out ExceptionDetailBase ReportError)
 		{
-			ExecutionCacheObject objDocSess = this.GetExecutionCacheObject(id, out ReportError);
-			if (objDocSess == null) return null;
+			ExecutionCacheObject executionCacheObject = this.GetExecutionCacheObject(id, out ReportError);
+			if (executionCacheObject == null) return null;
 			using (ServiceConnection service = new ServiceConnection(this.GetServiceUrl(), this.GetServiceCredentials(), GetServiceTimeout(), id))
 			{
 				try
@@ -148,8 +148,8 @@ namespace GarteTo.Reporting.Silverlight.Server.ReportingServices
 		/// </returns>
 		public override ReportExecutionInfo SetParameters(string id, ReportParameterValue[] paramatersValues, string parametersLanguage, out ExceptionDetailBase ReportError)
 		{
-			ExecutionCacheObject objDocSess = GetExecutionCacheObject(id, out ReportError);
-			if (objDocSess == null) return null;
+			ExecutionCacheObject executionCacheObject = GetExecutionCacheObject(id, out ReportError);
+			if (executionCacheObject == null) return null;
 
 			using (ServiceConnection service = new ServiceConnection(GetServiceUrl(), GetServiceCredentials(), GetServiceTimeout(), id))
 			{
@@ -204,8 +204,8 @@ namespace GarteTo.Reporting.Silverlight.Server.ReportingServices
 		/// <returns>Id рендер-сессии.</returns>
 		public override string Render(string id, out ExceptionDetailBase ReportError)
 		{
-			ExecutionCacheObject objDocSess = GetExecutionCacheObject(id, out ReportError);
-			if (objDocSess == null) return null;
+			ExecutionCacheObject executionCacheObject = GetExecutionCacheObject(id, out ReportError);
+			if (executionCacheObject == null) return null;
 
 			using (ServiceConnection service = new ServiceConnection(GetServiceUrl(), GetServiceCredentials(), GetServiceTimeout(), id))
 			{
@@ -232,10 +232,10 @@ namespace GarteTo.Reporting.Silverlight.Server.ReportingServices
 						Document doc = Deserialize(xamlData);
 						if (doc == null) throw new NoDocumentException(Language.CurrentLanguage.GetString("Common.Exceptions", "DocumentRenderingError",
 																						 "Unable to render the document"));
-						objDocSess.DocumentId = doc.DocumentId;
-						ReportCache.AddDocumentToCache(objDocSess.DocumentId, doc);
+						executionCacheObject.DocumentId = doc.DocumentId;
+						ReportCache.AddDocumentToCache(executionCacheObject.DocumentId, doc);
 					}
-					return objDocSess.ExecutionID;
+					return executionCacheObject.ExecutionID;
 				}
 				catch (Exception ex)
 				{
@@ -260,8 +260,8 @@ namespace GarteTo.Reporting.Silverlight.Server.ReportingServices
 		/// <returns>Номер страницы для начала отображения.</returns>
 		public override int Sort(string id, string elementId, Core.SortDirectionEnum sortDirection, out ExceptionDetailBase reportError)
 		{
-			ExecutionCacheObject objDocSess = GetExecutionCacheObject(id, out reportError);
-			if (objDocSess == null) return -1;
+			ExecutionCacheObject executionCacheObject = GetExecutionCacheObject(id, out reportError);
+			if (executionCacheObject == null) return -1;
 
 			using (ServiceConnection service = new ServiceConnection(GetServiceUrl(), GetServiceCredentials(), GetServiceTimeout(), id))
 			{
@@ -282,14 +282,14 @@ namespace GarteTo.Reporting.Silverlight.Server.ReportingServices
 
 		public override SearchResult Find(string id, FindOptions findOptions, out ExceptionDetailBase ReportError)
 		{
-			ExecutionCacheObject objDocSess = GetExecutionCacheObject(id, out ReportError);
-			if (objDocSess == null) return null;
+			ExecutionCacheObject executionCacheObject = GetExecutionCacheObject(id, out ReportError);
+			if (executionCacheObject == null) return null;
 
 			using (ServiceConnection service = new ServiceConnection(GetServiceUrl(), GetServiceCredentials(), GetServiceTimeout(), id))
 			{
 				try
 				{
-					Document document = ReportCache.GetDocumentFromCache(objDocSess.DocumentId) as Document;
+					Document document = ReportCache.GetDocumentFromCache(executionCacheObject.DocumentId) as Document;
 					if (document == null) throw ExceptionBuilder.DocumentOutOfCache();
 
 					int startPageIndex = findOptions.StartLocation.PageIndex + 1;

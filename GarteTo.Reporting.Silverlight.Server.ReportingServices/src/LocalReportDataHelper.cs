@@ -10,9 +10,6 @@ namespace GarteTo.Reporting.Silverlight.Server.ReportingServices
 {
 	internal static class LocalReportDataHelper
 	{
-		private static readonly Func<ReportParameterInfo, Core.ReportParameter> _func = p => GetParameter(p);
-		private static readonly Func<WebForms.ValidValue, Core.ValidValue> _func1 = pp => GetValidValue(pp);
-
 		public static LocalExecutionInfo GetExecutionInfo(LocalReport report)
 		{
 			var param = GetParameters(report.GetParameters());
@@ -64,7 +61,7 @@ namespace GarteTo.Reporting.Silverlight.Server.ReportingServices
 
 		public static Core.ReportParameter[] GetParameters(ReportParameterInfoCollection parameters)
 		{
-			return parameters.Select(_func).ToArray();
+			return parameters.Select(p => GetParameter(p)).ToArray();
 		}
 
 		private static Core.ReportParameter GetParameter(ReportParameterInfo parameterInfo)
@@ -84,7 +81,7 @@ namespace GarteTo.Reporting.Silverlight.Server.ReportingServices
 				};
 			if (parameterInfo.ValidValues != null)
 			{
-				parameter.ValidValues = parameterInfo.ValidValues.Select(_func1).ToArray();
+				parameter.ValidValues = parameterInfo.ValidValues.Select(pp => GetValidValue(pp)).ToArray();
 			}
 			return parameter;
 		}

@@ -186,8 +186,7 @@ namespace GarteTo.Reporting.Silverlight.Server.ReportingServices
 		/// <returns>Поток шрифта.</returns>
 		public override Stream GetFont(string resourceKey)
 		{
-			string reqETag = WebOperationContext.Current.IncomingRequest.Headers["If-None-Match"] != null ?
-				WebOperationContext.Current.IncomingRequest.Headers["If-None-Match"] : null;
+			string reqETag = WebOperationContext.Current.IncomingRequest.Headers["If-None-Match"];
 			if (reqETag != null && reqETag == "font")
 			{
 				WebOperationContext.Current.OutgoingResponse.StatusCode = HttpStatusCode.NotModified;
@@ -214,8 +213,7 @@ namespace GarteTo.Reporting.Silverlight.Server.ReportingServices
 		/// <returns>Результат.</returns>
 		public override Stream GetResource(string culture)
 		{
-            string reqETag = WebOperationContext.Current.IncomingRequest.Headers["If-None-Match"] != null ?
-                WebOperationContext.Current.IncomingRequest.Headers["If-None-Match"] : null;
+            string reqETag = WebOperationContext.Current.IncomingRequest.Headers["If-None-Match"];
 		    if (reqETag != null && reqETag == culture)
 		    {
                 WebOperationContext.Current.OutgoingResponse.StatusCode = HttpStatusCode.NotModified;
@@ -239,17 +237,17 @@ namespace GarteTo.Reporting.Silverlight.Server.ReportingServices
 				return null;
 			}
 			int fileSize = (int)stream.Length;
-			var rezBufer = new byte[fileSize];
-			stream.Read(rezBufer, 0, fileSize);
+			var resourceData = new byte[fileSize];
+			stream.Read(resourceData, 0, fileSize);
 			stream.Close();
 		    
-		    HttpContext.Current.Response.OutputStream.Write(rezBufer, 0, rezBufer.Length);
+		    HttpContext.Current.Response.OutputStream.Write(resourceData, 0, resourceData.Length);
 
 		    WebOperationContext.Current.OutgoingResponse.ETag = culture;
 		    WebOperationContext.Current.OutgoingResponse.ContentType = "application/octet-stream";
-            var srm = new MemoryStream();
-            srm.Write(rezBufer, 0, rezBufer.Length);
-		    return srm;
+            var resourceStream = new MemoryStream();
+            resourceStream.Write(resourceData, 0, resourceData.Length);
+		    return resourceStream;
 		}
 
 
@@ -326,11 +324,11 @@ namespace GarteTo.Reporting.Silverlight.Server.ReportingServices
             }
         }
 
-		internal Document Deserialize(byte[] stream)
+		internal Document Deserialize(byte[] data)
 		{
-			var fBinFormatter = new BinaryFormatter();
-			var memoryStream = new MemoryStream(stream);
-			DocumentEx documentEx = fBinFormatter.Deserialize(memoryStream) as DocumentEx;
+			var binaryFormatter = new BinaryFormatter();
+			var memoryStream = new MemoryStream(data);
+			DocumentEx documentEx = binaryFormatter.Deserialize(memoryStream) as DocumentEx;
 			return documentEx == null ? null : new Document(documentEx);
 		}
 

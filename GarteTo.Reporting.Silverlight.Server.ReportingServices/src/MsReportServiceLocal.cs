@@ -268,7 +268,7 @@ namespace GarteTo.Reporting.Silverlight.Server.ReportingServices
                     return new MemoryStream(Encoding.GetEncoding(1251).GetBytes(Language.CurrentLanguage.GetString("Common.Exceptions", "UnsupportedExportFormat", "Unsupported export format"))) { Position = 0 };
                 }
 
-                var deviceInfo = (string)null;
+                string deviceInfo = null;
                 if (formatEnum == ExportsEnum.Html)
                 {
 		            var uri = HttpContext.Current.Request.Url;
@@ -410,7 +410,7 @@ namespace GarteTo.Reporting.Silverlight.Server.ReportingServices
 
         private ExportsEnum[] ListExportsFormats()
         {
-            var rez = new List<ExportsEnum>();
+            var exportFormats = new List<ExportsEnum>();
             var localReport = new LocalReport { EnableExternalImages = true, EnableHyperlinks = true };
 
             AddExtension(localReport, "XAML", "Xaml", typeof(XamlRenderer));
@@ -421,10 +421,10 @@ namespace GarteTo.Reporting.Silverlight.Server.ReportingServices
                 var formatEnum = ServiceDataHelper.ConvertToExportsEnum(format.Name.ToUpper());
                 if (formatEnum != ExportsEnum.Unknown)
                 {
-                    rez.Add(formatEnum);
+                    exportFormats.Add(formatEnum);
                 }
             }
-            return rez.ToArray();
+            return exportFormats.ToArray();
         }
 
         private void LocalReportOnSubreportProcessing(object sender, SubreportProcessingEventArgs args)

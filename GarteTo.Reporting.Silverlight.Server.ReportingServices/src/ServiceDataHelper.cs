@@ -133,7 +133,7 @@ namespace GarteTo.Reporting.Silverlight.Server.ReportingServices
         {
             // Most fields are assigned as they stand, while State and Type go through the enum
             // converters below because the server and Core enums are separate types.
-            GarteTo.Reporting.Silverlight.Server.Core.ReportParameter parameter1 = new GarteTo.Reporting.Silverlight.Server.Core.ReportParameter
+            GarteTo.Reporting.Silverlight.Server.Core.ReportParameter reportParameter = new GarteTo.Reporting.Silverlight.Server.Core.ReportParameter
                                                            {
                                                                AllowBlank = parameter.AllowBlank,
                                                                DefaultValues = parameter.DefaultValues,
@@ -150,10 +150,10 @@ namespace GarteTo.Reporting.Silverlight.Server.ReportingServices
             // case ValidValues is left at its default instead of being set to an empty array.
             if (parameter.ValidValues != null)
             {
-                parameter1.ValidValues = parameter.ValidValues.Select(pp => GetValidValue(pp)).ToArray();                   
+                reportParameter.ValidValues = parameter.ValidValues.Select(pp => GetValidValue(pp)).ToArray();                   
             }
 
-            return parameter1;
+            return reportParameter;
         }
 
         /// <summary>
