@@ -126,10 +126,10 @@ namespace GarteTo.ReportingService.XamlRendering
 
                 if (len > 0)
                 {
-                    var io = new byte[Writer.BaseStream.Length];
+                    var pageData = new byte[Writer.BaseStream.Length];
                     Writer.BaseStream.Position = 0;
-                    Writer.BaseStream.Read(io, 0, (int) Writer.BaseStream.Length);
-                    Document.Pages[pageIndex].XamlPage = io;
+                    Writer.BaseStream.Read(pageData, 0, (int) Writer.BaseStream.Length);
+                    Document.Pages[pageIndex].XamlPage = pageData;
                 }
             }
         }

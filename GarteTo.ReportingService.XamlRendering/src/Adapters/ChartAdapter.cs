@@ -25,8 +25,7 @@ namespace GarteTo.ReportingService.XamlRendering.Adapters
                 w.WriteAttributeString("ToolTipService.ToolTip", Item.ToolTip);
             }
 
-            string streach = "Fill";
-            w.WriteAttributeString("Stretch", streach);
+            w.WriteAttributeString("Stretch", "Fill");
             w.WriteAttributeSize("Width", Item.Width);
             w.WriteAttributeSize("Height", Item.Height);
 

@@ -67,8 +67,7 @@ namespace GarteTo.ReportingService.XamlRendering.Adapters
                 w.WriteAttributeString("ToolTipService.ToolTip", Item.ToolTip);
             }
 
-            string streach = GetStreachAttributeValue();
-            w.WriteAttributeString("Stretch", streach);
+            w.WriteAttributeString("Stretch", GetStretchAttributeValue());
 
             if (image.Sizing != Image.Sizings.AutoSize)
             {
@@ -86,15 +85,15 @@ namespace GarteTo.ReportingService.XamlRendering.Adapters
 
             if (image.DrillthroughReport != null)
             {
-                w.WriteAttributeString("Tag", string.Format(@"report:{0}:0", ((ReportItem)image).UniqueName)); 
+                w.WriteAttributeString("Tag", string.Format(@"report:{0}:0", image.UniqueName)); 
             }
             else if (image.HyperLinkURL != null)
             {
-                w.WriteAttributeString("Tag", string.Format("{0}", image.HyperLinkURL.ToUri().AbsoluteUri));
+                w.WriteAttributeString("Tag", image.HyperLinkURL.ToUri().AbsoluteUri);
             }
         }
 
-        protected string GetStreachAttributeValue()
+        protected string GetStretchAttributeValue()
         {
             var image = (Image)Item;
             switch (image.Sizing)

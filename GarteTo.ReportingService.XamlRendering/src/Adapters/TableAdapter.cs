@@ -69,7 +69,7 @@ namespace GarteTo.ReportingService.XamlRendering.Adapters
             if (table.TableGroups != null)
             {
                 int stGroup, cntGroup;
-                int sGroupPage = 0, eGroupPage = 0; ;
+                int sGroupPage = 0, eGroupPage = 0;
 
                 table.GetTableGroupsOnPage(w.PageNumber, out stGroup, out cntGroup);
 
@@ -291,7 +291,7 @@ namespace GarteTo.ReportingService.XamlRendering.Adapters
                 if (group.SubGroups != null)
                 {
                     int stGroup, cntGroup;
-                    int sGroupPage = 0, eGroupPage = 0; ;
+                    int sGroupPage = 0, eGroupPage = 0;
 
                     group.GetSubGroupsOnPage(w.PageNumber, out stGroup, out cntGroup);
 

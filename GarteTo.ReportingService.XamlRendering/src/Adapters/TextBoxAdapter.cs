@@ -48,7 +48,7 @@ namespace GarteTo.ReportingService.XamlRendering.Adapters
                 w.WriteAttributeSize("MinHeight", tb.Height);
             }
             
-            StyleHelper.ApplyElementStyle(w, "TextBlockGrid", base.Item.Style);
+            StyleHelper.ApplyElementStyle(w, "TextBlockGrid", Item.Style);
             if (tb.CanSort)
             {
                 w.WriteStartElement("Grid.ColumnDefinitions");
@@ -144,7 +144,7 @@ namespace GarteTo.ReportingService.XamlRendering.Adapters
             }
             else if (tb.HyperLinkURL != null)
             {
-                w.WriteAttributeString("Tag", string.Format("{0}", tb.HyperLinkURL.ToUri().AbsoluteUri));
+                w.WriteAttributeString("Tag", tb.HyperLinkURL.ToUri().AbsoluteUri);
             }
             w.WriteAttributeString("Text", string.Format("{0}", ReplaceSpecialChars(tb.Value)));
             
