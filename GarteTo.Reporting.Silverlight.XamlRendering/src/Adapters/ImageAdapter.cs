@@ -29,9 +29,9 @@ namespace GarteTo.Reporting.Silverlight.XamlRendering.Adapters
             
             if (!(mimeType.ToLower() == "image/jpeg" || mimeType.ToLower() == "image/png"))
             {
-                using (MemoryStream originmage = new MemoryStream(imageData))
+                using (MemoryStream originalImage = new MemoryStream(imageData))
                 {
-                    using (System.Drawing.Image im = System.Drawing.Image.FromStream(originmage))
+                    using (System.Drawing.Image im = System.Drawing.Image.FromStream(originalImage))
                     {
                         using (MemoryStream ms = new MemoryStream())
                         {
@@ -72,8 +72,7 @@ namespace GarteTo.Reporting.Silverlight.XamlRendering.Adapters
                 w.WriteAttributeString("ToolTipService.ToolTip", Item.ToolTip);
             }
 
-            string streachAttributeValue = GetStreachAttributeValue();
-            w.WriteAttributeString("Stretch", streachAttributeValue);
+            w.WriteAttributeString("Stretch", GetStretchAttributeValue());
 
             if (image.Sizing != Image.Sizings.AutoSize)
             {
@@ -89,11 +88,11 @@ namespace GarteTo.Reporting.Silverlight.XamlRendering.Adapters
 
             if (image.HyperLinkURL != null)
             {
-                w.WriteAttributeString("Tag", string.Format("{0}", image.HyperLinkURL.ToUri().AbsoluteUri));
+                w.WriteAttributeString("Tag", image.HyperLinkURL.ToUri().AbsoluteUri);
             }
         }
 
-        protected string GetStreachAttributeValue()
+        protected string GetStretchAttributeValue()
         {
             Image image = (Image)Item;
             switch (image.Sizing)

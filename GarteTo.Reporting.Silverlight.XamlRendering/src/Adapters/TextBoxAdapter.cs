@@ -70,7 +70,7 @@ namespace GarteTo.Reporting.Silverlight.XamlRendering.Adapters
             w.WriteAttributeString("TextWrapping", "Wrap");
             if (tb.HyperLinkURL != null)
             {
-                w.WriteAttributeString("Tag", string.Format("{0}", tb.HyperLinkURL.ToUri().AbsoluteUri));
+                w.WriteAttributeString("Tag", tb.HyperLinkURL.ToUri().AbsoluteUri);
             }
             w.WriteAttributeString("Text", string.Format("{0}", EscapeSpecialChars(tb.Value)));
 
