@@ -35,10 +35,10 @@ namespace GarteTo.SSRSExtension.Installer
             rsItem.IsExtensionInstalled = false;
             rsItem.InstallStatus = ExtensionStatusEnum.NotInstalled;
 
-            string sourceBinPath = Path.Combine(rsItem.SqlPath, RootFolder + "\\bin");
+            string targetBinPath = Path.Combine(rsItem.SqlPath, RootFolder + "\\bin");
 
             //check if the file exists. If so then the extension is installed
-            if (File.Exists(Path.Combine(sourceBinPath, RenderingAssembly)))
+            if (File.Exists(Path.Combine(targetBinPath, RenderingAssembly)))
                 rsItem.IsExtensionInstalled = true;
 
             // Throws if either config file can't be loaded. The RsWatcher caller catches this and
@@ -53,14 +53,14 @@ namespace GarteTo.SSRSExtension.Installer
         {
             try
             {
-                string sourceBinPath = Path.Combine(rsItem.SqlPath, RootFolder + "\\bin");
+                string targetBinPath = Path.Combine(rsItem.SqlPath, RootFolder + "\\bin");
 
                 // Each assembly is copied only when it is absent, so rerunning on a Corrupted
                 // instance keeps the existing files and rewrites only the config entries.
-                if (!File.Exists(Path.Combine(sourceBinPath, RenderingAssembly)))
-                    File.Copy(Path.Combine(this._sourcePath, RenderingAssembly), Path.Combine(sourceBinPath, RenderingAssembly));
-                if (!File.Exists(Path.Combine(sourceBinPath, LinkAssembly)))
-                    File.Copy(Path.Combine(this._sourcePath, LinkAssembly), Path.Combine(sourceBinPath, LinkAssembly));
+                if (!File.Exists(Path.Combine(targetBinPath, RenderingAssembly)))
+                    File.Copy(Path.Combine(this._sourcePath, RenderingAssembly), Path.Combine(targetBinPath, RenderingAssembly));
+                if (!File.Exists(Path.Combine(targetBinPath, LinkAssembly)))
+                    File.Copy(Path.Combine(this._sourcePath, LinkAssembly), Path.Combine(targetBinPath, LinkAssembly));
 
                 // Runs after the copies, so a failed copy skips the config changes and returns
                 // false.
@@ -78,14 +78,14 @@ namespace GarteTo.SSRSExtension.Installer
         {
             try
             {
-                string sourceBinPath = Path.Combine(rsItem.SqlPath, RootFolder + "\\bin");
+                string targetBinPath = Path.Combine(rsItem.SqlPath, RootFolder + "\\bin");
 
                 // A missing file is not an error, so uninstalling a partly installed instance
                 // still reaches the config cleanup.
-                if (File.Exists(Path.Combine(sourceBinPath, RenderingAssembly)))
-                    File.Delete(Path.Combine(sourceBinPath, RenderingAssembly));
-                if (File.Exists(Path.Combine(sourceBinPath, LinkAssembly)))
-                    File.Delete(Path.Combine(sourceBinPath, LinkAssembly));
+                if (File.Exists(Path.Combine(targetBinPath, RenderingAssembly)))
+                    File.Delete(Path.Combine(targetBinPath, RenderingAssembly));
+                if (File.Exists(Path.Combine(targetBinPath, LinkAssembly)))
+                    File.Delete(Path.Combine(targetBinPath, LinkAssembly));
                 
                 // If a file delete throws, the config entries stay and false is returned.
                 ModifyConfigurationFiles(false, rsItem);
@@ -111,14 +111,14 @@ namespace GarteTo.SSRSExtension.Installer
         private static void CheckInstallStatus (RsItem rsItem)
         {
             rsItem.InstallStatus = ExtensionStatusEnum.Corrupted;
-            string sourceRootPath = Path.Combine (rsItem.SqlPath, RootFolder);
+            string targetRootPath = Path.Combine (rsItem.SqlPath, RootFolder);
 
             //Load the configuration
             XmlDocument xDocumentConfig = new XmlDocument();
             XmlDocument xDocumentPolicy = new XmlDocument();
 
             //Load the configuration
-            xDocumentConfig.Load(Path.Combine(sourceRootPath, ConfigFile));
+            xDocumentConfig.Load(Path.Combine(targetRootPath, ConfigFile));
 
             XmlElement elem = xDocumentConfig.DocumentElement.SelectSingleNode(InstallerHelper.ExtensionXPath) as XmlElement;
             if (elem != null)
@@ -130,7 +130,7 @@ namespace GarteTo.SSRSExtension.Installer
                     rsItem.InstallStatus = ExtensionStatusEnum.Installed;
             }
 
-            xDocumentPolicy.Load(Path.Combine(sourceRootPath, InstallerHelper.PolicyFile));
+            xDocumentPolicy.Load(Path.Combine(targetRootPath, InstallerHelper.PolicyFile));
 
             elem = xDocumentPolicy.DocumentElement.SelectSingleNode(InstallerHelper.PolicyCodeGroupXPath) as XmlElement;
             if (elem != null)
@@ -138,7 +138,7 @@ namespace GarteTo.SSRSExtension.Installer
                 XmlElement firstMatchCodeGroup = elem.SelectSingleNode("CodeGroup[@class='FirstMatchCodeGroup']") as XmlElement;
                 if (firstMatchCodeGroup != null)
                 {
-                    XmlElement oldEntry = firstMatchCodeGroup.SelectSingleNode(string.Format("CodeGroup[@Name='{0}']", InstallerHelper.PolicyClassName)) as XmlElement;
+                    XmlElement oldEntry = firstMatchCodeGroup.SelectSingleNode(string.Format("CodeGroup[@Name='{0}']", InstallerHelper.PolicyCodeGroupName)) as XmlElement;
                     if (oldEntry != null)
                     {
                         //check if the install status is corrupted -> in this case no changes on installstatus
@@ -159,14 +159,14 @@ namespace GarteTo.SSRSExtension.Installer
         /// </summary>
         private void ModifyConfigurationFiles(bool appendFlag, RsItem rsItem)
         {
-            string sourceRootPath = Path.Combine (rsItem.SqlPath, RootFolder);
+            string targetRootPath = Path.Combine (rsItem.SqlPath, RootFolder);
 
             //Load the configuration
             XmlDocument xDocumentConfig = new XmlDocument();
             XmlDocument xDocumentPolicy = new XmlDocument();
 
             //Load the configuration
-            xDocumentConfig.Load(Path.Combine(sourceRootPath, ConfigFile));
+            xDocumentConfig.Load(Path.Combine(targetRootPath, ConfigFile));
 
             XmlElement elem = xDocumentConfig.DocumentElement.SelectSingleNode(InstallerHelper.ExtensionXPath) as XmlElement;
             if (elem != null)
@@ -182,11 +182,11 @@ namespace GarteTo.SSRSExtension.Installer
             }
             // The config file is saved before the policy file is loaded, so a failure in the
             // policy step leaves the config change in place.
-            xDocumentConfig.Save(Path.Combine (sourceRootPath, InstallerHelper.ConfigFile));
+            xDocumentConfig.Save(Path.Combine (targetRootPath, InstallerHelper.ConfigFile));
 
 
             //Load the configuration
-            xDocumentPolicy.Load(Path.Combine(sourceRootPath, InstallerHelper.PolicyFile));
+            xDocumentPolicy.Load(Path.Combine(targetRootPath, InstallerHelper.PolicyFile));
 
             elem = xDocumentPolicy.DocumentElement.SelectSingleNode(InstallerHelper.PolicyCodeGroupXPath) as XmlElement;
             if (elem != null)
@@ -195,7 +195,7 @@ namespace GarteTo.SSRSExtension.Installer
                 if (firstMatchCodeGroup != null)
                 {
                     //remove the existing item
-                    XmlElement oldEntry = firstMatchCodeGroup.SelectSingleNode(string.Format("CodeGroup[@Name='{0}']", InstallerHelper.PolicyClassName)) as XmlElement;
+                    XmlElement oldEntry = firstMatchCodeGroup.SelectSingleNode(string.Format("CodeGroup[@Name='{0}']", InstallerHelper.PolicyCodeGroupName)) as XmlElement;
                     if (oldEntry != null)
                         firstMatchCodeGroup.RemoveChild(oldEntry);
 
@@ -204,7 +204,7 @@ namespace GarteTo.SSRSExtension.Installer
                         firstMatchCodeGroup.AppendChild(CreatePolicyElement(xDocumentPolicy, rsItem));
                 }
             }
-            xDocumentPolicy.Save(Path.Combine (sourceRootPath, InstallerHelper.PolicyFile));
+            xDocumentPolicy.Save(Path.Combine (targetRootPath, InstallerHelper.PolicyFile));
 
         }
 
@@ -223,7 +223,7 @@ namespace GarteTo.SSRSExtension.Installer
             XmlElement newCodeGroup = xDocument.CreateElement("CodeGroup");
             newCodeGroup.SetAttribute("class", "UnionCodeGroup");
             newCodeGroup.SetAttribute("version", "1");
-            newCodeGroup.SetAttribute("Name", PolicyClassName);
+            newCodeGroup.SetAttribute("Name", PolicyCodeGroupName);
             newCodeGroup.SetAttribute("Description", "");
             newCodeGroup.SetAttribute("PermissionSetName", "FullTrust");
 
@@ -276,7 +276,7 @@ namespace GarteTo.SSRSExtension.Installer
         /// Used both as the Name written into the new code group and in the lookup that finds it
         /// for removal or status.
         /// </summary>
-        private static readonly string PolicyClassName = "GarteToExtensionGodeGroup";
+        private static readonly string PolicyCodeGroupName = "GarteToExtensionGodeGroup";
         private static readonly string PolicyCodeGroupXPath = "mscorlib/security/policy/PolicyLevel/CodeGroup";
         private static readonly string PolicyFile = "rssrvpolicy.config";
 
