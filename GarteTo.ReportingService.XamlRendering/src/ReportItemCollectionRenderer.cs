@@ -36,15 +36,15 @@ namespace GarteTo.ReportingService.XamlRendering
         /// <param name="pageNumber">Номер страницы, если <c>isBody</c> false</param>
         public void Render(XamlWriter w, int pageNumber, AddReportItemToCollection addReportItemToCollectionDelegate)
         {
-            int sC, eC, sR, eR;
-            CalculateTableRegion(pages, renderItem, pageNumber, ttr, out sC, out eC, out sR, out eR);
+            int stCol, endCol, stRow, endRow;
+            CalculateTableRegion(pages, renderItem, pageNumber, ttr, out stCol, out endCol, out stRow, out endRow);
 
             if (ttr.GetRowsCount() > 0 && ttr.GetColsCount() > 0)
             {
 
                 w.WriteStartElement("Grid");
-                ttr.WriteColumnsDef(w, sC, eC);
-                ttr.WriteRowsDef(w, sR, eR);
+                ttr.WriteColumnsDef(w, stCol, endCol);
+                ttr.WriteRowsDef(w, stRow, endRow);
 
                 List<PageRenderer> prs = null;
                 if (pages.TryGetValue(pageNumber, out prs))
@@ -53,7 +53,7 @@ namespace GarteTo.ReportingService.XamlRendering
                     {
                         pr.Render(
                             w,
-                            ttr.GetCellInfo(pr.ItemAdapter.Item, sC, sR),
+                            ttr.GetCellInfo(pr.ItemAdapter.Item, stCol, stRow),
                             addReportItemToCollectionDelegate);
 
                         if (!renderItem.ContainsKey(pr.ItemAdapter.Item))
